@@ -1,0 +1,130 @@
+namespace A {
+    using System;
+    using ZALRELIN.Device;
+
+    /// <summary>
+    /// Finds and deletes system cache files through a DBF session. The ASJ.g flag is the cancel
+    /// signal shared with ASJ.
+    /// </summary>
+    internal class DTJ {
+        private XYE device;
+        private PTJ rubbishFiles;
+        private bool cancelled;
+
+        public DTJ(XYE device) {
+            // Construction clears ASJ.g, so a new instance starts uncancelled.
+            ASJ.g = false;
+            this.cancelled = false;
+            this.device = device;
+            this.rubbishFiles = new PTJ();
+            this.rubbishFiles.Clear();
+        }
+
+        public bool I() {
+            this.cancelled = true;
+            // Sets ASJ.g so that a listing running inside ASJ stops as well.
+            ASJ.g = true;
+            return true;
+        }
+
+        public PTJ I(GTJ progress, NPC onFound, OPC onScanning) {
+            bool success = true;
+            this.cancelled = false;
+            this.rubbishFiles.Clear();
+            progress.QD(10);
+            try {
+                using (DBF systemFiles = new DBF(this.device)) {
+                    if (systemFiles.BB()) {
+                        progress.QD(30);
+                        // When the session fails to start (BB returns false), the list stays empty
+                        // and the state is still reported as success.
+                        this.rubbishFiles = ASJ.I(systemFiles, WTJ.I(488), RubbishFileType.System, onFound, onScanning, WTJ.I(22996));
+                        progress.QD(80);
+                    }
+                }
+            } catch (Exception ex) {
+                VPK.I(AUJ.I(WTJ.I(23013), ex.Message), UPK.I);
+                success = false;
+                this.rubbishFiles.Clear();
+            } finally {
+                // Progress reaches 90 even when an exception occurred. The returned list is empty
+                // in that case.
+                progress.QD(90);
+            }
+
+            progress.QD(100);
+            if (this.cancelled) {
+                progress.UD = IHK.O;
+            } else if (success) {
+                progress.UD = IHK.B;
+            } else {
+                progress.UD = IHK.E;
+            }
+
+            return this.rubbishFiles;
+        }
+
+        /// <summary>
+        /// Deleting an empty list makes 70 / items.Count throw DivideByZeroException. That
+        /// exception is caught, so the call ends in the error state.
+        /// </summary>
+        public bool I(PTJ items, GTJ progress, NPC onDeleted, OPC onDeleting) {
+            bool success = false;
+            progress.QD(10);
+            try {
+                using (DBF systemFiles = new DBF(this.device)) {
+                    if (systemFiles.BB()) {
+                        progress.QD(30);
+                        // This uses the same integer steps as the message cleaner, so progress
+                        // stays below 100 until the loop ends.
+                        int step = 70 / items.Count;
+                        int current = 30;
+                        foreach (TPC entry in items) {
+                            QTJ item = IVJ.I(entry);
+                            if (onDeleting != null) {
+                                onDeleting(string.Empty, item);
+                            }
+
+                            if (this.cancelled) {
+                                break;
+                            }
+
+                            bool deleted = systemFiles.DB(item.AB);
+                            if (deleted) {
+                                success = true;
+                            }
+
+                            if (success && onDeleted != null) {
+                                onDeleted(this, item);
+                            }
+
+                            if (current + step < 100) {
+                                current += step;
+                            }
+
+                            progress.QD(current);
+                        }
+                    } else {
+                        success = false;
+                        VPK.I(WTJ.I(23070), UPK.I);
+                    }
+                }
+            } catch (Exception ex) {
+                VPK.I(AUJ.I(WTJ.I(23013), ex.Message), UPK.I);
+                success = false;
+            }
+
+            if (this.cancelled) {
+                progress.UD = IHK.O;
+                // A cancel counts as success even when nothing was deleted.
+                success = true;
+            } else if (success) {
+                progress.UD = IHK.B;
+            } else {
+                progress.UD = IHK.E;
+            }
+
+            return success;
+        }
+    }
+}

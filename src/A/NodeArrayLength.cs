@@ -1,0 +1,15 @@
+using System;
+
+namespace A
+{
+    /// <summary>
+    /// Gives the array length as UIntPtr; a null array throws.
+    /// </summary>
+    internal sealed class NodeArrayLength
+    {
+        internal static UIntPtr Get(XYX[] nodes)
+        {
+            return (UIntPtr)((ulong)((long)nodes.Length));
+        }
+    }
+}
