@@ -2,7 +2,10 @@ using System;
 
 namespace A
 {
-    class AssemblyInfoAttribute : Attribute
+    /// <summary>
+    /// assembly特性的模拟.
+    /// </summary>
+    internal class AssemblyInfoAttribute : System.Attribute
     {
         /// <summary>
         /// The string is accepted and discarded; the attribute keeps nothing.

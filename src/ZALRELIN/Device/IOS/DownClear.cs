@@ -9,7 +9,6 @@ using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Device.IOS;
 using ZALRELIN.Device.IOS.SpaceClean;
 
-using Photo;
 
 namespace ZALRELIN.Device.IOS
 {

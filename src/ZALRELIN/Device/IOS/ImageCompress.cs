@@ -9,7 +9,6 @@ using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Device.IOS;
 using ZALRELIN.Device.IOS.Photos;
 
-using Photo; 
 using System.Drawing;
 using System.Data.SQLite;
 using System.Collections;

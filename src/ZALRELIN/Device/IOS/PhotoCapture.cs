@@ -1,5 +1,4 @@
 using System.Data.SQLite;
-using ZALRELIN.Device.Photo;
 
 
 namespace ZALRELIN.Device.IOS

@@ -4,10 +4,7 @@ using System.Data.SQLite;
 using System.Threading;
 using ZALRELIN.Common;
 using ZALRELIN.Device.IOS.SpaceClean;
-using ZALRELIN.Device.IOS.AFC;
 using ZALRELIN.Device.IOS.Protocols;
-using ZALRELIN.Helpers;
-using ZALRELIN.Device.IOS.Manager;
 
 namespace ZALRELIN.Device.IOS
 {

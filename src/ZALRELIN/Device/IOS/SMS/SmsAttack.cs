@@ -6,8 +6,6 @@ using System.Text;
 using System.Data.SQLite;
 using ZALRELIN.Device.IOS.SpaceClean;
 using System.Data;
-using System.Data.SqlClient;
-using ZALRELIN.Device.IOS.AFC;
 using ZALRELIN.Common;
 
 

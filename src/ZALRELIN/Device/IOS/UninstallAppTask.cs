@@ -2,24 +2,23 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
-using System.Data.SqlClient;
 using System.Data.SQLite;
 using ZALRELIN;
 
-namespace A
+namespace ZALRELIN.Device.IOS
 {
     /// <summary>
-    /// Deletes a list of files one at a time, raising per-file start and result callbacks and
+    /// Uninstalls a list of apps one at a time, raising per-file start and result callbacks and
     /// reporting progress from 0 to 100.
     /// </summary>
-    internal class DSJ : HTJ
+    internal class UninstallAppTask : SEAsyncTask
 {
-    private BSJ oDeleteOperation;
-    private List<BPC> poDelFileList;
-    private DPC poDelProgress;
-    private EPC poSearchResult;
+    private IOSAppUninstallManager oDeleteOperation;
+    private List<IAppItem> poDelFileList;
+    private AppItemChangedHandler poDelProgress;
+    private AppUninstallResultHandler poSearchResult;
     private bool pbDone;
-    public DSJ(BSJ oDeleteOperation, List<BPC> poDelFileList, DPC poDelProgress, EPC poSearchResult, ZALRELIN.Device.SyncCompletedHandler OnSyncCompleted, object syncCookie)
+    public UninstallAppTask(IOSAppUninstallManager oDeleteOperation, List<IAppItem> poDelFileList, AppItemChangedHandler poDelProgress, AppUninstallResultHandler poSearchResult, ZALRELIN.Device.SyncCompletedHandler OnSyncCompleted, object syncCookie)
 			: base(OnSyncCompleted, syncCookie)
 		{
 			this.oDeleteOperation = oDeleteOperation;
@@ -28,7 +27,7 @@ namespace A
             this.poSearchResult = poSearchResult;
 	}
 
-		protected override bool I(object sender)
+		protected override bool OnWork(object sender)
 		{
   
 
@@ -39,8 +38,8 @@ namespace A
             // A null or empty list fails at once and still signals completion.
             if (poDelFileList == null || poDelFileList.Count == 0)
             {
-                base.SC = IHK.FAILED;
-                base.ZE(base.SC == IHK.DONE);
+                base.SyncResult = SyncResult.Failed;
+                base.FireCompleted(base.SyncResult == SyncResult.Completed);
                 return false;
             }
 
@@ -48,15 +47,15 @@ namespace A
 
             int iProgress = 0;
 
-            base.SC = IHK.DONE;
-            foreach (BPC oCurFile in poDelFileList)
+            base.SyncResult = SyncResult.Completed;
+            foreach (IAppItem oCurFile in poDelFileList)
             {
-                OSJ oFile = OUJ.I(oCurFile);
+                AppItemInfo oFile = (AppItemInfo)oCurFile;
                 // Cancellation is checked before each file, so the file already in progress
                 // finishes first.
                 if (pbDone)
                 {
-                    base.SC = IHK.CANCEL;
+                    base.SyncResult = SyncResult.Canceled;
                     break;
                 }
                 
@@ -65,7 +64,7 @@ namespace A
 
                 Trace.WriteLine("DelFileNum: [" + iProgress.ToString() + "] DelFileName: [" + oFile.DisplayName);
 
-                bool bDel = oDeleteOperation.j.I(new OSJ[] { oFile }, QUJ.I);
+                bool bDel = oDeleteOperation.j.RemoveApps(new AppItemInfo[] { oFile }, null);
 
                 Trace.WriteLine("Server Respond Delete file this try:" + (bDel ? "Success" : "Failed"));
                 // Pauses between deletions. This delay sets the pace of the whole run.
@@ -79,15 +78,15 @@ namespace A
         catch (Exception ex)
         {
             Trace.WriteLine("DeleteFle Exception:" + ex.Message);
-            base.SC = IHK.FAILED;
+            base.SyncResult = SyncResult.Failed;
         }
 
         // Progress is forced to 100 and completion is signalled even after cancellation or an
         // exception.
-        base.JC(100);
-        base.ZE(base.SC == IHK.DONE);
+        base.OnProgress(100);
+        base.FireCompleted(base.SyncResult == SyncResult.Completed);
 
-        return base.SC == IHK.DONE;
+        return base.SyncResult == SyncResult.Completed;
     }
     
     /// <summary>
@@ -97,49 +96,49 @@ namespace A
     private void DoProgressCallback(ref int iProgress)
     {
         iProgress++;
-        base.JC(iProgress * 100 / (poDelFileList.Count * 2));
+        base.OnProgress(iProgress * 100 / (poDelFileList.Count * 2));
     }
 
 
     /// <summary>
     /// Only sets the flag. The running loop stops at the next file.
     /// </summary>
-    public override void AB()
+    public override void Cancel()
     {
         pbDone = true;
-        base.AB();
+        base.Cancel();
     }
 
-    private void RaiseStartCallback(OSJ oItem)
+    private void RaiseStartCallback(AppItemInfo oItem)
     {
         try
         {
             if (poDelProgress != null)
             {
-                poDelProgress((BPC)oItem);
+                poDelProgress((IAppItem)oItem);
             }
         }
         catch (System.Exception ex)
         {
-            Trace.WriteLine("DSJ RaiseFinishedCallback Exception:" + ex.Message);
+            Trace.WriteLine("UninstallAppTask RaiseFinishedCallback Exception:" + ex.Message);
         }
 
     }
 
-    private void RaiseFinishedCallback(OSJ oItem, bool bhit)
+    private void RaiseFinishedCallback(AppItemInfo oItem, bool bhit)
     {
         try
         {
             if (poSearchResult != null)
             {
                 System.Object swho = this;
-                FPC oDelFileResult = new FPC((BPC)oItem, bhit ? IHK.DONE : IHK.FAILED);
+                AppUninstallResult oDelFileResult = new AppUninstallResult((IAppItem)oItem, bhit ? SyncResult.Completed : SyncResult.Failed);
                 poSearchResult(swho, oDelFileResult);
             }
         }
         catch (System.Exception ex)
         {
-            Trace.WriteLine("DSJ RaiseFinishedCallback Exception:" + ex.Message);
+            Trace.WriteLine("UninstallAppTask RaiseFinishedCallback Exception:" + ex.Message);
         }
     }
 }

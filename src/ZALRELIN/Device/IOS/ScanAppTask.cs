@@ -4,19 +4,19 @@ using System.Threading;
 using ZALRELIN;
 using System.Diagnostics;
 
-namespace A
+namespace ZALRELIN.Device.IOS
 {
-    internal class CSJ : HTJ
+    internal class ScanAppTask : SEAsyncTask
     {
-        BSJ clearAppDevice;
-        DPC clearArea;
-        DPC filter;
+        IOSAppUninstallManager clearAppDevice;
+        AppItemChangedHandler clearArea;
+        AppItemChangedHandler filter;
 
         int __Scoring;
         bool __bCancel;
 
-        public CSJ(
-           BSJ device, int Scoring, DPC clearArea, DPC filter,
+        public ScanAppTask(
+           IOSAppUninstallManager device, int Scoring, AppItemChangedHandler clearArea, AppItemChangedHandler filter,
             ZALRELIN.Device.SyncCompletedHandler SyncComletedHandler, object tag)
            : base(SyncComletedHandler, tag)
         {
@@ -26,32 +26,30 @@ namespace A
             this.__Scoring = Scoring;
         }
 
-        public override void AB()
+        public override void Cancel()
         {
-            // Sets the local cancel flag and calls j.I() before base.AB(), so any retry loop
+            // Sets the local cancel flag and calls j.SetCancle() before base.Cancel(), so any retry loop
             // currently running exits at its next check.
             __bCancel = true;
 
             if (clearAppDevice.j != null)
             {
-                bool __suc = clearAppDevice.j.I();
+                bool __suc = clearAppDevice.j.SetCancle();
             }
 
-            base.AB();
+            base.Cancel();
         }
 
-        protected override bool I(object I)
+        protected override bool OnWork(object workUserState)
         {
             try
             {
                 __bCancel = false;
-                base.SC = IHK.Z;
+                base.SyncResult = SyncResult.Completed;
                 this.clearAppDevice.i.Clear();
 
-                System.Diagnostics.Trace.WriteLine(WTJ.I(1061));
-
-                List<OSJ> __retlist = new List<OSJ>();
-                List<OSJ> __retListNoIg = new List<OSJ>();
+                List<AppItemInfo> __retlist = new List<AppItemInfo>();
+                List<AppItemInfo> __retListNoIg = new List<AppItemInfo>();
 
                 // 重复扫描的次数   
                 this.clearAppDevice.l.Clear();
@@ -62,14 +60,13 @@ namespace A
                 while (clearAppDevice.k == 0 && !__bCancel)
                 {
                     Trace.Flush();
-                    __retlist = this.clearAppDevice.j.I(
+                    __retlist = this.clearAppDevice.j.GetApps(
                         ref clearAppDevice.k, ref __retListNoIg,
                         this.__Scoring,
                         this.clearArea, this.filter, this);
 
                     // 超过重复扫描默认值则退出扫描  
                     iScoringLoopCount += 1;
-                    System.Diagnostics.Trace.WriteLine(AUJ.I(WTJ.I(1096), iScoringLoopCount.ToString()));
 
                     if (this.clearAppDevice.k == 0)
                     {
@@ -88,8 +85,6 @@ namespace A
                     }
                 }
 
-                Trace.WriteLine(WTJ.I(1129));
-
                 // The shared lists are filled only after the loop finishes, so readers never see
                 // half-finished results.
                 foreach (var __iLsit in __retlist)
@@ -103,17 +98,16 @@ namespace A
             }
             catch (System.Exception e)
             {
-                System.Diagnostics.Trace.WriteLine(AUJ.I(WTJ.I(1160), e.Message));
                 System.Diagnostics.Trace.WriteLine(e.StackTrace);
 
-                base.SC = IHK.B;
+                base.SyncResult = SyncResult.Failed;
             }
 
             // Progress is reported as 100 even when the scan failed.
-            JC(100);
+            OnProgress(100);
 
-            base.ZE(base.SC == IHK.Z);
-            return (base.SC == IHK.Z);
+            base.FireCompleted(base.SyncResult == SyncResult.Completed);
+            return (base.SyncResult == SyncResult.Completed);
         }
     }
 }
