@@ -65,8 +65,17 @@ static class Program
 
     static List<IPhoto> ScanPhotos()
     {
+        CountPhotos();
         Run(done => managers.CompressManager.ScanImage(null, (size, photo) => Console.WriteLine("worth compressing: " + photo.Path + " " + size), done, null));
         return new List<IPhoto>(managers.CompressManager.CompressingList);
+    }
+
+    /// <summary>Counts the camera-roll photos, which also readies the scan.</summary>
+    static void CountPhotos()
+    {
+        ManualResetEventSlim counted = new ManualResetEventSlim();
+        managers.CompressManager.BeforeScan((sender, e) => { Console.WriteLine("photos: " + e.Count + " (" + e.Result + ")"); counted.Set(); }, null);
+        counted.Wait();
     }
 
     static void Main(string[] args)
@@ -91,9 +100,7 @@ static class Program
                 PrintJunk(RubbishFileType.AppRubbish);
                 break;
             case "photo-count":
-                ManualResetEventSlim counted = new ManualResetEventSlim();
-                managers.CompressManager.BeforeScan((sender, e) => { Console.WriteLine("photos: " + e.Count + " (" + e.Result + ")"); counted.Set(); }, null);
-                counted.Wait();
+                CountPhotos();
                 break;
             case "photo-scan":
                 ScanPhotos();

@@ -219,6 +219,7 @@ namespace ZALRELIN.Device.IOS
 
                 if (AllPhotoslist.Count <= 0)
                 {
+                    progress.SESyncResult = SyncResult.Succeeded;
                     return CompressPhotoslist;
                 }
 
@@ -357,6 +358,8 @@ namespace ZALRELIN.Device.IOS
 
                 //备份原始文件
                 string newpath = Path.Combine(DBDirPath,filename);
+                // PrepareScanImage removes this folder after a scan.
+                Directory.CreateDirectory(DBDirPath);
                 bool bret = AFCFileServiceRubbishHelper.ExportFileToPC(FileSystem, item.path, newpath);
 
                 if (bret)

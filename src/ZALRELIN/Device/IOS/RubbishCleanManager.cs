@@ -377,9 +377,11 @@ namespace ZALRELIN.Device.IOS
                         igchange.Count++;
                         igchange.Size += fileinfo.FileSize;
                     }
-                    // Every file, including System ones, gets the new flag, so a System mark is
-                    // lost after this runs.
-                    fileinfo.IgnoreType = ignoretype;
+                    // A System mark stays whatever the new flag is.
+                    if (fileinfo.IgnoreType != AppIgnoreType.System)
+                    {
+                        fileinfo.IgnoreType = ignoretype;
+                    }
                 }
             }
             return igchange;

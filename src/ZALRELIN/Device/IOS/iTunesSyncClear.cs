@@ -564,6 +564,7 @@ namespace ZALRELIN.Device.IOS
             {
                 progress.SESyncResult = SyncResult.Error;
             }
+            this.iTunesSynclist.TotalCounts = this.iTunesSynclist.Count;
             return this.iTunesSynclist;
         }
 
