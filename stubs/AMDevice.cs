@@ -50,17 +50,19 @@ namespace ZALRELIN.Device.IOS.Protocols
         public AMDevice(string folder)
         {
             Folder = Path.GetFullPath(folder);
-            string factsFile = Path.Combine(Folder, "Device.plist");
-            if (!File.Exists(factsFile))
+            if (!File.Exists(Path.Combine(Folder, "Device.plist")))
             {
-                throw new FileNotFoundException("No phone at " + Folder, factsFile);
+                throw new FileNotFoundException("No phone at " + Folder);
             }
-            Info = new DeviceInfo((NSDictionary)PropertyListParser.Parse(factsFile));
         }
 
         public string Folder { get; private set; }
 
-        public DeviceInfo Info { get; private set; }
+        /// <summary>The phone's facts as they are now.</summary>
+        public DeviceInfo Info
+        {
+            get { return new DeviceInfo((NSDictionary)PropertyListParser.Parse(Path.Combine(Folder, "Device.plist"))); }
+        }
 
         public string UDID
         {
