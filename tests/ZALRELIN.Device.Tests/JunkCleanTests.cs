@@ -69,7 +69,9 @@ namespace ZALRELIN.Device.Tests
                 IRubbishFileList list = Scan(phone, RubbishFileType.LogFile);
                 Assert.Equal(new[] { "/App-1.ips", "/Retired/Old-2.ips" }, Paths(list));
 
-                Clean(phone, RubbishFileType.LogFile);
+                // A listed log that is gone by the clean is not reported as removed by it.
+                System.IO.File.Delete(phone.PathOf("CrashReports/App-1.ips"));
+                Assert.Equal(new[] { "/Retired/Old-2.ips" }, Clean(phone, RubbishFileType.LogFile));
                 Assert.False(phone.Exists("CrashReports/App-1.ips"));
                 Assert.False(phone.Exists("CrashReports/Retired/Old-2.ips"));
                 Assert.True(phone.Exists("CrashReports/SecurityAgent-3.ips"));
@@ -113,7 +115,8 @@ namespace ZALRELIN.Device.Tests
                 Assert.Equal(junk, Paths(list));
                 Assert.Equal(4, list.TotalCounts);
 
-                Clean(phone, RubbishFileType.ITunesSync);
+                System.IO.File.Delete(phone.PathOf("Media/iTunes_Control/Sync/state.plist"));
+                Assert.Equal(junk.Take(3).ToArray(), Clean(phone, RubbishFileType.ITunesSync).OrderBy(p => p, System.StringComparer.Ordinal).ToArray());
                 Assert.True(phone.Exists("Media/iTunes_Control/Music/F00/LISTED.mp3"));
                 Assert.True(phone.Exists("Media/DCIM/100APPLE/IMG_0001.MOV"));
                 Assert.False(phone.Exists("Media/iTunes_Control/Music/F01/GONE.mp3"));
@@ -147,6 +150,10 @@ namespace ZALRELIN.Device.Tests
                     return task;
                 });
                 Assert.Equal(SyncResult.UserStop, e.Result);
+                // The cancel reaches the cleaner on a pool thread up to 5 s later and stops every
+                // copy of the process; wait it out so the next test starts clean.
+                System.Threading.Thread.Sleep(5500);
+                ZALRELIN.Device.IOS.AFCFileServiceRubbishHelper.StopWrite = false;
             }
         }
     }

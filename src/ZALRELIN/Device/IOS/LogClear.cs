@@ -118,9 +118,7 @@ namespace ZALRELIN.Device.IOS
                             {
                                 bOk = true;
                             }
-                            // Like the iTunes delete, a single success makes every later item
-                            // report as removed.
-                            if (bOk)
+                            if (isdel)
                             {
                                 if (contentChanged != null)
                                 {

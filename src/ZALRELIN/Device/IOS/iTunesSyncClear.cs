@@ -611,9 +611,7 @@ namespace ZALRELIN.Device.IOS
                                 bOk = true;
                             }
                         }
-                        // Once one delete succeeds, bOk stays true, so every later item is
-                        // reported as removed whether or not its own delete worked.
-                        if (bOk)
+                        if (isDel)
                         {
                             if (contentChanged != null)
                             {
