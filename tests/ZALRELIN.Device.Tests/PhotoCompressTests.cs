@@ -58,6 +58,15 @@ namespace ZALRELIN.Device.Tests
         }
 
         [Fact]
+        public void ScanOfAPhoneWithoutPhotosSucceedsEmpty()
+        {
+            using (Phone phone = new Phone())
+            {
+                Assert.Empty(Scan(phone));
+            }
+        }
+
+        [Fact]
         public void ScanFindsOnlyBigCameraJpegs()
         {
             using (Phone phone = CameraRoll())

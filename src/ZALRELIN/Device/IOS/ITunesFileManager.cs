@@ -149,7 +149,6 @@ namespace ZALRELIN.Device.IOS
         private bool bBackupAttach;
         private bool isDeleteFiles;
         private bool backupEnded;
-        private bool userCancel;
 
         /// <summary>
         /// Set for BackupAndCopyFiles: once the backup is done, what was found stays at the top
@@ -172,12 +171,6 @@ namespace ZALRELIN.Device.IOS
             }
         }
 
-        public override void Cancel()
-        {
-            userCancel = true;
-            base.Cancel();
-        }
-
         private string DeviceBackupPath
         {
             get { return Path.Combine(backupFolder, device.UDID); }
@@ -197,14 +190,14 @@ namespace ZALRELIN.Device.IOS
                     watcher.Start();
                 }
                 MobileBackup2Service backup = new MobileBackup2Service(device);
-                int code = backup.Backup(backupFolder, OnSEProgress, () => userCancel || (bstop && watcher != null && pendingFiles.Count == 0));
+                int code = backup.Backup(backupFolder, OnSEProgress, () => IsCancelled || (bstop && watcher != null && pendingFiles.Count == 0));
                 backupEnded = true;
                 if (watcher != null)
                 {
                     watcher.Join();
                 }
                 ErrorCode = code;
-                SyncResult = code != 0 ? SyncResult.Error : userCancel ? SyncResult.UserStop : SyncResult.Success;
+                SyncResult = code != 0 ? SyncResult.Error : IsCancelled ? SyncResult.UserStop : SyncResult.Success;
                 if (code == 0)
                 {
                     lock (ITunesFileManager.backupDirectories)
