@@ -191,7 +191,7 @@ namespace ZALRELIN.Device.IOS
             List<AppItemInfo> apps = new List<AppItemInfo>();
             foreach (NSDictionary dict in device.BrowseApplications())
             {
-                if (GetString(dict, "ApplicationType", "ApplicationType") == "System")
+                if (dict.ContainsKey("ApplicationType") && dict["ApplicationType"].ToString() == "System")
                 {
                     continue;
                 }
