@@ -55,6 +55,9 @@ namespace ZALRELIN.Device.Tests
                 IAppRubbishList list = Scan(phone);
                 IAppRubbish notes = list.Find("com.example.notes");
                 long cacheSize = notes.CacheList.NormalSize;
+                Assert.True(notes.CancelIgnore(AppRubbishType.Cache));
+                Assert.Equal(cacheSize, notes.CacheList.NormalSize);
+                Assert.Equal(3, notes.NormalCount);
                 Assert.True(notes.Ignore(AppRubbishType.Cache));
                 Assert.Equal(0, notes.CacheList.NormalSize);
                 Assert.Equal(2, notes.NormalCount);

@@ -35,7 +35,7 @@ namespace ZALRELIN.Device
     /// <summary>A photo is worth compressing (size: its size), or was compressed (size: the bytes saved).</summary>
     public delegate void SingleCompletedHandler(long size, IPhoto photo);
 
-    /// <summary>A preview: the original size and the compressed image.</summary>
+    /// <summary>A preview: the compressed photo's size and the compressed image.</summary>
     public delegate void CompressPhotoCompleted(long size, Image image);
 
     /// <summary>

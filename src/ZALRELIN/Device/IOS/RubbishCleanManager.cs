@@ -342,12 +342,9 @@ namespace ZALRELIN.Device.IOS
         private IgnoreChange SetListItemIgnoretype(RubbishFileList rubblist, AppIgnoreType ignoretype)
         {
             IgnoreChange igchange = new IgnoreChange();
-            // Totals are reset to zero before the loop, then adjusted by the files that change. An
-            // empty list leaves them untouched.
+            // Totals are adjusted only by the files whose flag changes.
             if (rubblist.Count > 0)
             {
-                rubblist.NormalCount = 0;
-                rubblist.NormalSize = 0;
                 foreach (RubbishFileInfo fileinfo in rubblist)
                 {
                     if (fileinfo.IgnoreType != ignoretype && fileinfo.IgnoreType != AppIgnoreType.System)//传入和本身的不同，且不是系统要求的忽略
@@ -363,8 +360,6 @@ namespace ZALRELIN.Device.IOS
                         {
                             rubblist.NormalSize -= fileinfo.FileSize;
                             rubblist.NormalCount -= 1;
-                            // Clamped at zero, since the reset above can make the subtraction go
-                            // below zero.
                             if (rubblist.NormalSize < 0)
                             {
                                 rubblist.NormalSize = 0;
