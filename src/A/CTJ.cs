@@ -324,12 +324,12 @@ namespace A {
                     VPK.I(AUJ.I(WTJ.I(19163), recordsError.Message), UPK.I);
                 }
 
+                SQLiteConnection connection = null;
                 try {
                     if (File.Exists(linksDatabase)) {
                         List<string> linkedPaths = new List<string>();
-                        SQLiteConnection connection;
                         // success is overwritten here. If this open fails and no later exception
-                        // occurs, the scan ends with the error state.
+                        // occurs, the scan ends with the error state and no candidate is marked.
                         success = JTJ.I(linksDatabase, out connection);
                         if (success) {
                             using (SQLiteCommand command = new SQLiteCommand(CTJ.Z, connection)) {
@@ -372,7 +372,7 @@ namespace A {
                         // The connection is closed before the candidates are checked, because all
                         // links are already in memory.
                         JTJ.I(connection);
-                        foreach (string candidate in candidateFiles) {
+                        foreach (string candidate in success ? candidateFiles : new List<string>()) {
                             GYE candidateInfo = this.fileSystem.DB(candidate);
                             QTJ candidateItem = new QTJ();
                             candidateItem.I = candidateInfo.BE;
@@ -412,6 +412,7 @@ namespace A {
                     }
                 } catch (Exception linksError) {
                     VPK.I(AUJ.I(WTJ.I(21430), linksError.Message), UPK.I);
+                    JTJ.I(connection);
                 }
 
                 // Every file in the secondary folder is reported as junk with no check.
@@ -502,6 +503,7 @@ namespace A {
                             break;
                         }
 
+                        deleted = false;
                         if (!string.IsNullOrEmpty(item.AB)) {
                             deleted = this.fileSystem.DB(item.AB);
                             if (deleted) {
@@ -509,7 +511,7 @@ namespace A {
                             }
                         }
 
-                        if (success && onDeleted != null) {
+                        if (deleted && onDeleted != null) {
                             onDeleted(this, item);
                         }
 

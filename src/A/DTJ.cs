@@ -30,16 +30,17 @@ namespace A {
         public PTJ I(GTJ progress, NPC onFound, OPC onScanning) {
             bool success = true;
             this.cancelled = false;
+            ASJ.g = false;
             this.rubbishFiles.Clear();
             progress.QD(10);
             try {
                 using (DBF systemFiles = new DBF(this.device)) {
                     if (systemFiles.BB()) {
                         progress.QD(30);
-                        // When the session fails to start (BB returns false), the list stays empty
-                        // and the state is still reported as success.
                         this.rubbishFiles = ASJ.I(systemFiles, WTJ.I(488), RubbishFileType.System, onFound, onScanning, WTJ.I(22996));
                         progress.QD(80);
+                    } else {
+                        success = false;
                     }
                 }
             } catch (Exception ex) {
@@ -65,11 +66,11 @@ namespace A {
         }
 
         /// <summary>
-        /// Deleting an empty list makes 70 / items.Count throw DivideByZeroException. That
-        /// exception is caught, so the call ends in the error state.
+        /// Deleting an empty list succeeds with nothing to do.
         /// </summary>
         public bool I(PTJ items, GTJ progress, NPC onDeleted, OPC onDeleting) {
-            bool success = false;
+            bool success = items.Count == 0;
+            this.cancelled = false;
             progress.QD(10);
             try {
                 using (DBF systemFiles = new DBF(this.device)) {
@@ -77,7 +78,7 @@ namespace A {
                         progress.QD(30);
                         // This uses the same integer steps as the message cleaner, so progress
                         // stays below 100 until the loop ends.
-                        int step = 70 / items.Count;
+                        int step = 70 / Math.Max(1, items.Count);
                         int current = 30;
                         foreach (TPC entry in items) {
                             QTJ item = IVJ.I(entry);
@@ -94,7 +95,7 @@ namespace A {
                                 success = true;
                             }
 
-                            if (success && onDeleted != null) {
+                            if (deleted && onDeleted != null) {
                                 onDeleted(this, item);
                             }
 

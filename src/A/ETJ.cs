@@ -51,7 +51,7 @@ namespace A {
 			return result;
 		}
 		public bool I(PTJ items, GTJ progress, NPC onDeleted, OPC onDeleting) {
-			bool success = true;
+			bool success = false;
 			this.fileSystem = this.device.I;
 			this.cancelled = false;
 			ASJ.I(this.fileSystem, false);
@@ -60,7 +60,7 @@ namespace A {
 				// An empty selection returns true straight away, without changing progress or
 				// state.
 				if (items.Count <= 0) {
-					result = success;
+					result = true;
 					return result;
 				}
 				// Progress advances one point per block of Count / 100 items. For example, 250
@@ -78,13 +78,11 @@ namespace A {
 						break;
 					}
 					counter++;
-					// success starts as true, so failed deletions still fire onDeleted and the
-					// call still reports success.
 					bool deleted = this.fileSystem.DB(item.AB);
 					if (deleted) {
 						success = true;
 					}
-					if (success && onDeleted != null) {
+					if (deleted && onDeleted != null) {
 						onDeleted(this, item);
 					}
 					if (counter >= itemsPerStep) {

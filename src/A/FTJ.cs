@@ -166,11 +166,10 @@ namespace A
 
         #region 守候线程方法
         /// <summary>
-        /// Waits between 500 ms and 5 s in 500 ms steps. The argument is a copy of the field taken
-        /// at call time, so assigning the field later does not end the wait early. If the argument
-        /// starts null, the method always sleeps all ten times.
+        /// Waits between 500 ms and 5 s in 500 ms steps. The argument is the field itself, so
+        /// assigning the field during the wait ends it early.
         /// </summary>
-        private void JudgeSleep(Object o)
+        private void JudgeSleep<T>(ref T o) where T : class
         {
             ///每次睡眠500毫秒，最多10次
             for (int i = 0; i < 10; i++)
@@ -328,30 +327,29 @@ namespace A
             {
                 case RubbishFileType.RubbishImageFile:
                     Trace.WriteLine("启动垃圾图片" + (_flagClean ? "清理" : "恢复") + "的扫描线程");
-                    // If the controller field is still null after the wait, the call below throws
-                    // a NullReferenceException on the pool thread, where nothing catches it.
-                    JudgeSleep(_photoRubbishFilesController);
-                    bool isComlete = _photoRubbishFilesController.I();
+                    // If the controller field is still null after the wait, there is nothing to stop.
+                    JudgeSleep(ref _photoRubbishFilesController);
+                    bool isComlete = _photoRubbishFilesController?.I() ?? false;
                     break;
                 case RubbishFileType.RubbishSoundFile:
                     Trace.WriteLine("启动垃圾音乐" + (_flagClean ? "清理" : "恢复") + "的扫描线程");
-                    JudgeSleep(_soundRubbishFilesController);
-                    bool isColplte = _soundRubbishFilesController.I();
+                    JudgeSleep(ref _soundRubbishFilesController);
+                    bool isColplte = _soundRubbishFilesController?.I() ?? false;
                     break;
                 case RubbishFileType.RubbishMail:
                     Trace.WriteLine("启动垃圾邮件" + (_flagClean ? "清理" : "恢复") + "的扫描线程");
-                    JudgeSleep(_mailRubbishFilesController);
-                    _mailRubbishFilesController.I();
+                    JudgeSleep(ref _mailRubbishFilesController);
+                    _mailRubbishFilesController?.I();
                     break;
                 case RubbishFileType.RubbishSms:
                     Trace.WriteLine("启动垃圾短信" + (_flagClean ? "清理" : "恢复") + "的扫描线程");
-                    JudgeSleep(_smsRubbishFilesController);
-                    _smsRubbishFilesController.I();
+                    JudgeSleep(ref _smsRubbishFilesController);
+                    _smsRubbishFilesController?.I();
                     break;
                 case RubbishFileType.RubbishApplication:
                     Trace.WriteLine("启动垃圾应用" + (_flagClean ? "清理" : "恢复") + "的扫描线程");
-                    JudgeSleep(_appRubbishFilesController);
-                    bool flag = _appRubbishFilesController.I();
+                    JudgeSleep(ref _appRubbishFilesController);
+                    bool flag = _appRubbishFilesController?.I() ?? false;
                     break;
                 default:
                     throw (new ArgumentException("SpaceCleanUp.FtjThreadScan.ThreadCleanFunc " + "Invalid argument deviceIndex:" + _fileType));

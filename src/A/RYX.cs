@@ -111,12 +111,12 @@ namespace A
                     {
                         break;
                     }
-                    if (this.m_wDev.QL(current.DL))
+                    bool removed = this.m_wDev.QL(current.DL);
+                    if (removed)
                     {
                         deleted = true;
                     }
-                    // Once one deletion succeeds, every later item is also reported as deleted.
-                    if (deleted && (onDeleted != null))
+                    if (removed && (onDeleted != null))
                     {
                         onDeleted(this, current);
                     }

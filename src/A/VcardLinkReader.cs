@@ -43,8 +43,15 @@ namespace A
                 }
             }
             // File.Copy throws if the old copy could not be deleted, because overwrite is not
-            // allowed here.
-            File.Copy(databasePath, copyPath);
+            // allowed here; that gives the empty list too.
+            try
+            {
+                File.Copy(databasePath, copyPath);
+            }
+            catch
+            {
+                return links;
+            }
             if(!File.Exists(copyPath))
             {
                 return links;

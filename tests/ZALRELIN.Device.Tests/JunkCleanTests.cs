@@ -84,10 +84,13 @@ namespace ZALRELIN.Device.Tests
             using (Phone phone = new Phone())
             {
                 phone.Write("Media/DCIM/.THMB/100APPLE/IMG_1.THM", "thumb");
+                phone.Write("Media/DCIM/.THMB/100APPLE/IMG_2.THM", "thumb");
                 phone.Write("Media/DCIM/100APPLE/IMG_1.JPG", "photo");
 
-                Assert.Equal(new[] { "/DCIM/.THMB/100APPLE/IMG_1.THM" }, Paths(Scan(phone, RubbishFileType.PhotoVideo)));
-                Clean(phone, RubbishFileType.PhotoVideo);
+                Assert.Equal(new[] { "/DCIM/.THMB/100APPLE/IMG_1.THM", "/DCIM/.THMB/100APPLE/IMG_2.THM" }, Paths(Scan(phone, RubbishFileType.PhotoVideo)));
+                // A thumbnail whose delete fails is not reported as removed.
+                System.IO.File.Delete(phone.PathOf("Media/DCIM/.THMB/100APPLE/IMG_1.THM"));
+                Assert.Equal(new[] { "/DCIM/.THMB/100APPLE/IMG_2.THM" }, Clean(phone, RubbishFileType.PhotoVideo));
                 Assert.Empty(System.IO.Directory.GetFileSystemEntries(phone.PathOf("Media/DCIM/.THMB")));
                 Assert.True(phone.Exists("Media/DCIM/100APPLE/IMG_1.JPG"));
             }

@@ -37,6 +37,7 @@ namespace ZALRELIN.Device.IOS
         {
             bool bSuccess = true;
             this.bCancel = false;
+            AFCFileServiceRubbishHelper.StopWrite = false;
             this.Logrubbishlist.Clear();
             progress.OnSEProgress(10);
 
@@ -51,6 +52,10 @@ namespace ZALRELIN.Device.IOS
                         // passed through to the helper and its effect is defined there.
                         this.Logrubbishlist = AFCFileServiceRubbishHelper.GetRubbishFiles(crashlogs, "/", RubbishFileType.LogFile, OnRubbishFile, showChange, "security");
                         progress.OnSEProgress(80);
+                    }
+                    else
+                    {
+                        bSuccess = false;
                     }
                 }
             }
@@ -84,12 +89,13 @@ namespace ZALRELIN.Device.IOS
 
         
         /// <summary>
-        /// Deletes the listed crash logs. Returns true if any delete succeeded, or if the user
-        /// cancelled.
+        /// Deletes the listed crash logs. Returns true if any delete succeeded, if the list was
+        /// empty, or if the user cancelled.
         /// </summary>
         public bool DelLogRubbishes(RubbishFileList delrubblist, ISEProgress progress, CleanContentChangedHandler contentChanged, CleaningItemChangedHandler showChange)
         {
-            bool bOk = false;
+            bool bOk = delrubblist.Count == 0;
+            this.bCancel = false;
             progress.OnSEProgress(10);
 
             try
@@ -99,9 +105,7 @@ namespace ZALRELIN.Device.IOS
                     if (crashlogs.Start())
                     {
                         progress.OnSEProgress(30);
-                        // An empty list throws DivideByZeroException here; it is caught below and
-                        // reported as Error.
-                        int itemprogress = 70 / delrubblist.Count;
+                        int itemprogress = 70 / Math.Max(1, delrubblist.Count);
                         int SEProgressPercentage = 30;
                         foreach (RubbishFileInfo rInfo in delrubblist)
                         {

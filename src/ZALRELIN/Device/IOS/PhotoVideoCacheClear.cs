@@ -66,9 +66,7 @@ namespace ZALRELIN.Device.IOS
 
         public bool DelPhotoVideoCache(RubbishFileList  dellist, ISEProgress progress, CleanContentChangedHandler contentChanged, CleaningItemChangedHandler showChange)
         {
-            // bOk starts true, so this returns true even when every delete fails; Error is
-            // reported only after an exception.
-            bool bOk = true;
+            bool bOk = false;
             filesys = this.iphonedev.FileService;
             this.bCancel = false;
             AFCFileServiceRubbishHelper.SetStopWriteFile(this.filesys, false); 
@@ -76,7 +74,7 @@ namespace ZALRELIN.Device.IOS
             {
                 if (dellist.Count <= 0)
                 {
-                    return bOk;
+                    return true;
                 }
                 // With fewer than 100 items, step is 0, so progress goes up one point for every
                 // item; e.g. 250 items gives step 2, one point every two files. It is capped at 98
@@ -99,7 +97,7 @@ namespace ZALRELIN.Device.IOS
                     {
                         bOk = true;
                     }
-                    if (bOk)
+                    if (isdel)
                     {
                         if (contentChanged != null)
                         {

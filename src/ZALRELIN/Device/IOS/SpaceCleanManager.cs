@@ -105,40 +105,39 @@ namespace ZALRELIN.Device.IOS
                                 Trace.WriteLine("AppRubbish cancel....CurType：" + (isScan?"Scan":"Delete") );
                                 // The cleaner field is assigned inside StartScan or StartClean, so
                                 // a cancel that arrives just after the task starts may still find
-                                // it null. WaitCancel gives it time to appear.
-                                WaitCancel(appEx);
-                                // If the field is still null after the wait, this call throws on
-                                // the pool thread and the cleaner is never told to stop.
-                                appEx.SetCancle();
+                                // it null. WaitCancel gives it time to appear; if it never does,
+                                // there is no cleaner to stop.
+                                WaitCancel(ref appEx);
+                                appEx?.SetCancle();
                                 break;
                             }
                         case RubbishFileType.DOWNLOAD_TEMP:
                             {
                                 Trace.WriteLine("DownloadCache cancel....CurType：" + (isScan ? "Scan" : "Delete"));
-                                WaitCancel(downloadCacheEx);
-                                downloadCacheEx.SetCancel();
+                                WaitCancel(ref downloadCacheEx);
+                                downloadCacheEx?.SetCancel();
                                 break;
 
                             }
                         case RubbishFileType.ITUNES_SYNC_FILE:
                             {
                                 Trace.WriteLine("iTunesSync cancel....CurType：" + (isScan ? "Scan" : "Delete"));
-                                WaitCancel(syncEx);
-                                syncEx.SetCancel();
+                                WaitCancel(ref syncEx);
+                                syncEx?.SetCancel();
                                 break;
                             }
                         case RubbishFileType.IOS_LOG_FILE:
                             {
                                 Trace.WriteLine("LogFile cancel....CurType：" + (isScan ? "Scan" : "Delete"));
-                                WaitCancel(logFileEx);
-                                logFileEx.SetCancel();
+                                WaitCancel(ref logFileEx);
+                                logFileEx?.SetCancel();
                                 break;
                             }
                         case RubbishFileType.PHOTO_VEDIO_CACHE:
                             {
                                 Trace.WriteLine("PhotoVideoCache cancel....CurType：" + (isScan ? "Scan" : "Delete"));
-                                WaitCancel(photoVideoEx);                                
-                                photoVideoEx.SetCancel();                                
+                                WaitCancel(ref photoVideoEx);                                
+                                photoVideoEx?.SetCancel();                                
                                 break;
                             }
                         default:
@@ -160,14 +159,12 @@ namespace ZALRELIN.Device.IOS
         /// Waits up to 10 × 500 ms (5 s) for the object to appear. It always sleeps at least 500
         /// ms, even when the object already exists.
         /// </summary>
-        private void WaitCancel(Object taskObj)
+        private void WaitCancel<T>(ref T taskObj) where T : class
         {
             for (int i = 0; i < 10; i++)
             {
                 System.Threading.Thread.Sleep(500);
-                // taskObj is a copy of the field taken when the call was made, so an assignment
-                // made to the field during the wait is never seen here. A null argument always
-                // costs the full 5 s.
+                // taskObj is the field itself, so an assignment made during the wait ends it.
                 if (taskObj != null)
                 {
                     return;

@@ -383,14 +383,14 @@ namespace ZALRELIN.Device.IOS
                     Loger.WriteLine("iTunesSync Scan Music failed: " + ex.Message, LogLevel.Errors);
                 }
                
+                SQLiteConnection cnn = null;
                 try
                 {
-                    // Without a photo database copy, no DCIM, photo stream or PhotoData file is
-                    // marked, and their progress share is never added.
+                    // Without a photo database copy that opens, no DCIM, photo stream or PhotoData
+                    // file is marked, and their progress share is never added.
                     if (File.Exists(phots))
                     {
                         List<string> IPhotoPaths = new List<string>();
-                        SQLiteConnection cnn = null;
                         bSuccess = SQLiteHelper.OpenSQLite(phots, out cnn);
                         if (bSuccess)
                         {
@@ -457,7 +457,7 @@ namespace ZALRELIN.Device.IOS
                         SQLiteHelper.CloseSQLite(cnn);
                         // The photo connection is closed before this loop, so the device round
                         // trips below don't keep the copied database open.
-                        foreach (string vfpath in pathlists)
+                        foreach (string vfpath in bSuccess ? pathlists : new List<string>())
                         {
                             AFCFileInfo fileInfo = this.filesystem.GetFileInfo(vfpath);
                             RubbishFileInfo Item = new RubbishFileInfo();
@@ -502,6 +502,7 @@ namespace ZALRELIN.Device.IOS
                 catch (Exception ex)
                 {
                     Loger.WriteLine("iTunesSync Photo failed: " + ex.Message, LogLevel.Errors);
+                    SQLiteHelper.CloseSQLite(cnn);
                 }
                
                 // Every file under /iTunes_Control/Sync is treated as rubbish with no database
@@ -603,6 +604,7 @@ namespace ZALRELIN.Device.IOS
                         {
                             break;
                         }
+                        isDel = false;
                         if (!string.IsNullOrEmpty(Item.FilePath))
                         {
                             isDel = filesystem.DeleteFile(Item.FilePath);

@@ -39,16 +39,22 @@ namespace ZALRELIN.Device.IOS.SMS
              {
                 try
                 {
-                    // A failed delete is ignored, and the Copy below then throws because the
-                    // target still exists. That exception is outside the try, so it reaches the
-                    // caller.
+                    // A failed delete is ignored, and the Copy below then fails because the
+                    // target still exists, which gives the empty list.
                     System.IO.File.Delete(targetPath);
                 }
                 catch
                 {
                 }
              }
-             System.IO.File.Copy(DbTmpPath,targetPath);
+             try
+             {
+                 System.IO.File.Copy(DbTmpPath,targetPath);
+             }
+             catch
+             {
+                 return Vlist;
+             }
 
              if (!System.IO.File.Exists(targetPath))
              {
