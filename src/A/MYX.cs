@@ -216,6 +216,7 @@ namespace A
             try
             {
                 this._pSelectFileList.Clear();
+                this._lSelectedFileSize = 0;
                 if (this._pAllFiles.Count <= 0)
                 {
                     return this._pSelectFileList;
@@ -299,8 +300,6 @@ namespace A
 
                             _pSelectFileList.Add(pInfo);
 
-                            // Accumulates across calls and is never reset here, so a repeated scan
-                            // inflates the total.
                             this._lSelectedFileSize += s.Length;
                         }
                         s.Close();
@@ -439,7 +438,9 @@ namespace A
                     {
                         szFileName = System.IO.Path.GetFileName(pInfo.BL);
 
-                        szBackupFile = System.IO.Path.Combine(this._szMyTempPath, szFileName);
+                        // The device folders are kept, so two photos of one name don't share a backup.
+                        szBackupFile = System.IO.Path.Combine(this._szMyTempPath, pInfo.BL.TrimStart('/'));
+                        System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(szBackupFile));
 
                         //copy file to local
                         bool rbRet = KGX.Z(this._ELocation, pInfo.BL, szBackupFile);
@@ -447,14 +448,11 @@ namespace A
                          if (rbRet)
                          {
                              FileInfo fileInfo = new FileInfo(szBackupFile);
-                             lAllFileSize += fileInfo.Length;
                              byte[] bFileByte = this.gb(szBackupFile);
-                             if (bFileByte != null && (int)QKX.I(bFileByte) > 0)
+                             // Only a file written back to the device counts toward the saving.
+                             if (bFileByte != null && (int)QKX.I(bFileByte) > 0 && KGX.I(this._ELocation, bFileByte, pInfo.BL))
                              {
-                                 // The write-back result is ignored, so the saved size is counted
-                                 // even if the device write failed.
-                                 bool pSeek = KGX.I(this._ELocation, bFileByte, pInfo.BL);
-
+                                 lAllFileSize += fileInfo.Length;
                                  lCleanupFileSize += (int)QKX.I(bFileByte);
 
                                  if (pProgCB != null)
@@ -499,13 +497,14 @@ namespace A
                 vRet = false;
             }
 
-            if (vRet)
+            if (vRet && !this._bCleanupCanceled)
             {
                 pSyncObj.YQ = PRN.OK;
             }
             else
             {
-                // A cancelled run keeps the Cancel status instead of being overwritten with Fail.
+                // A cancelled run keeps the Cancel status instead of being overwritten with OK or
+                // Fail.
                 if (!this._bCleanupCanceled)
                 {
                     pSyncObj.YQ = PRN.Fail;
@@ -847,8 +846,8 @@ namespace A
                 else
                 {
                     JKN.I(HEX.I(16154), MKN.Debug);
-                    // Falls back to a fresh location from pMediaInfo and retries. The second
-                    // retry's result is ignored, so the method still returns true.
+                    // Falls back to a fresh location from pMediaInfo and retries; the method
+                    // returns false when every copy failed.
                     if (this._ELocation != null)
                     {
                         this._ELocation = this.pMediaInfo.I;
@@ -858,6 +857,7 @@ namespace A
                     {
                         this._ELocation = this.pMediaInfo.I;
                         bool rbRetRetry = KGX.Z(this._ELocation, szSrcPath, szSavePath);
+                        vRet = rbRetRetry;
                     }
                     bool rbRetWal = KGX.Z(this._ELocation, szSrcWalPath, szWalSavePath);
                     bool rbRetSHMal = KGX.Z(this._ELocation, szSrcShmPath, szShmSavePath);

@@ -198,6 +198,7 @@ namespace A {
             try {
                 // 대상 리스트 ids를 초기화 한다.
                 ids.Clear();
+                VirtualSize = 0;
 
                 if (recoveryQueryFile.Count <= 0) {
                     return ids;
@@ -392,7 +393,9 @@ namespace A {
                     string FM = string.Empty;
                     try {
                         FM = Path.GetFileName(pOt.EB);
-                        backupfilepath = Path.Combine(RecoveredDesktopPath, FM);
+                        // The device folders are kept, so two photos of one name don't share a backup.
+                        backupfilepath = Path.Combine(RecoveredDesktopPath, pOt.EB.TrimStart('/'));
+                        Directory.CreateDirectory(Path.GetDirectoryName(backupfilepath));
 
                         // 원본 파일을 백업 경로로 추출한다.
                         bool fileCheck = ASJ.Z(deviceFs, pOt.EB, backupfilepath);
@@ -400,16 +403,13 @@ namespace A {
                         if (fileCheck) {
                             FileInfo file = new FileInfo(backupfilepath);
 
-                            totalBackupSize += file.Length;
-
                             // Recompression reads the backup copy, so the original stays on the PC
                             // whatever the device write does.
                             byte[] bJpeg = gg(backupfilepath);
                             if (bJpeg != null) {
-                                if (bJpeg.Length > 0) {
-                                    // The write result is not checked; the file's size still
-                                    // counts toward the saving.
-                                    bool bSetResult = ASJ.I(deviceFs, bJpeg, pOt.EB);
+                                // Only a file written back to the device counts toward the saving.
+                                if (bJpeg.Length > 0 && ASJ.I(deviceFs, bJpeg, pOt.EB)) {
+                                    totalBackupSize += file.Length;
                                     sumGenSize += bJpeg.Length;
 
                                     if (itemProgress != null) {
@@ -449,10 +449,10 @@ namespace A {
                 bResult = false;
             }
 
-            if (bResult) {
+            if (bResult && !RecoveryCheck) {
                 status.UD = IHK.CompleteRecovery;
             } else {
-                // On cancel with nothing rewritten, the canceled status set in the loop is kept.
+                // On cancel, the canceled status set in the loop is kept.
                 if (!RecoveryCheck) {
                     status.UD = IHK.FailRecovery;
                 }
@@ -669,6 +669,7 @@ namespace A {
 
                         //2차
                         bool bRetry = ASJ.Z(deviceFs, sqlPath, strOriginSqlSavePath);
+                        bResult = bRetry;
                     }
 
                     bool bResult2 = ASJ.Z(deviceFs, sqlWalPath, walSavePath);

@@ -19,8 +19,8 @@ namespace A {
         }
 
         /// <summary>
-        /// Backup-folder creation is tried first; its result is ignored, so an empty
-        /// RecoveredDesktopPath leads to backups being written under bare file names.
+        /// Backup-folder creation is tried first; when it fails nothing is recompressed and the run
+        /// fails, since no original could be kept.
         /// </summary>
         protected override bool I(object state) {
             try {
@@ -28,6 +28,9 @@ namespace A {
 
                 // 백업경로 생성을 먼저 시도한다.
                 bool bInitBackupPath = service.am.I(backupPath);
+                if (!bInitBackupPath) {
+                    throw new System.IO.IOException(backupPath);
+                }
 
                 List<BWF.AWF> arrDesplay = new List<BWF.AWF>();
 

@@ -36,6 +36,9 @@ namespace A {
                 }
             } catch (Exception ex) {
                 Trace.WriteLine(AUJ.I(WTJ.I(17078), ex.Message));
+                if (previewLoaded != null) {
+                    previewLoaded(0, QVJ.I);
+                }
             }
 
             return true;

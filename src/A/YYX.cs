@@ -219,8 +219,12 @@ namespace A
             {
                 Trace.WriteLine("Cleanup Started");
                 // Must run before CleanupFileToLocal, because the backup path it sets is where
-                // each original is copied.
+                // each original is copied; without it nothing is recompressed.
                 bool bRes = this._pMedia.ah.SetBackupFolder(this._szMediaCleanInfoPath);
+                if (!bRes)
+                {
+                    throw new System.IO.IOException("SetBackupFolder " + this._szMediaCleanInfoPath);
+                }
                 List<CIV.FIV> pConts = new List<CIV.FIV>();
                 foreach (CIV pCleanInfo in this._pCleanInfoLst)
                 {

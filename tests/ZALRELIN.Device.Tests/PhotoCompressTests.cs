@@ -80,7 +80,11 @@ namespace ZALRELIN.Device.Tests
         {
             using (Phone phone = CameraRoll())
             {
-                byte[] original = File.ReadAllBytes(phone.PathOf("Media/DCIM/100APPLE/IMG_0001.JPG"));
+                // A photo of the same name in another folder keeps its own original.
+                string[] photos = { "DCIM/100APPLE/IMG_0001.JPG", "DCIM/100APPLE/IMG_0002.JPG", "DCIM/101APPLE/IMG_0001.JPG" };
+                phone.CameraJpeg("Media/" + photos[2], 1800, 1200);
+                phone.Database("Media/PhotoData/Photos.sqlite", "insert into ZGENERICASSET values('DCIM/101APPLE','IMG_0001.JPG')");
+                Dictionary<string, byte[]> originals = photos.ToDictionary(p => p, p => File.ReadAllBytes(phone.PathOf("Media/" + p)));
                 Scan(phone);
                 string backup = Path.Combine(phone.Folder, "backup");
                 long saved = 0;
@@ -88,11 +92,14 @@ namespace ZALRELIN.Device.Tests
                 Assert.Equal(SyncResult.Completed, e.Result);
 
                 string[] backups = Directory.GetFiles(backup, "*", SearchOption.AllDirectories);
-                Assert.Equal(2, backups.Length);
-                Assert.Equal(original, File.ReadAllBytes(backups.Single(b => b.EndsWith("IMG_0001.JPG"))));
+                Assert.Equal(3, backups.Length);
+                foreach (string photo in photos)
+                {
+                    Assert.Equal(originals[photo], File.ReadAllBytes(backups.Single(b => b.EndsWith(photo))));
+                }
                 byte[] compressed = File.ReadAllBytes(phone.PathOf("Media/DCIM/100APPLE/IMG_0001.JPG"));
-                Assert.True(compressed.Length < original.Length);
-                Assert.Equal(2 * original.Length - 2 * compressed.Length, saved);
+                Assert.True(compressed.Length < originals[photos[0]].Length);
+                Assert.Equal(photos.Sum(p => originals[p].Length - new FileInfo(phone.PathOf("Media/" + p)).Length), saved);
                 Assert.Contains("Exif", System.Text.Encoding.ASCII.GetString(compressed, 0, 64));
                 using (Image image = Image.FromFile(phone.PathOf("Media/DCIM/100APPLE/IMG_0001.JPG")))
                 {
@@ -101,6 +108,9 @@ namespace ZALRELIN.Device.Tests
 
                 Assert.Empty(Scan(phone));
                 Assert.Equal(SyncResult.Completed, Phone.Run(done => phone.Managers.CompressManager.CompressImage(new List<IPhoto>(), backup, null, done, null)).Result);
+                // A backup folder that can't be made fails the run.
+                string notAFolder = phone.Write("not-a-folder", "file");
+                Assert.Equal(SyncResult.Failed, Phone.Run(done => phone.Managers.CompressManager.CompressImage(new List<IPhoto>(), notAFolder, null, done, null)).Result);
             }
         }
 

@@ -168,8 +168,11 @@ namespace ZALRELIN.Device.IOS
             {
                 Trace.WriteLine("Start Compress  Images...");
                 // The backup path must be set before StartCompressImage, which saves the originals
-                // there.
-                this.manager.compressEx.SetSavePath(this.photoSavePath);
+                // there; without it nothing is compressed.
+                if (!this.manager.compressEx.SetSavePath(this.photoSavePath))
+                {
+                    throw new System.IO.IOException("SetSavePath " + this.photoSavePath);
+                }
                 List<Photo.PhotoRecord> photos = new List<Photo.PhotoRecord>();
                 // Every item must be a Photo, since the foreach casts each IPhoto; any other
                 // IPhoto implementation throws InvalidCastException, which is caught below and

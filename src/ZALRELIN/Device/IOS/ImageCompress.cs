@@ -216,10 +216,12 @@ namespace ZALRELIN.Device.IOS
             try
             {
                 CompressPhotoslist.Clear();
+                BeforeTotalSize = 0;
 
                 if (AllPhotoslist.Count <= 0)
                 {
                     progress.SESyncResult = SyncResult.Succeeded;
+                    progress.OnSEProgress(100);
                     return CompressPhotoslist;
                 }
 
@@ -291,8 +293,6 @@ namespace ZALRELIN.Device.IOS
                                 NeedCompress(fs.Length, item);
                             }
                             CompressPhotoslist.Add(item);
-                            // BeforeTotalSize is not reset at the start of a scan, so it adds up
-                            // over repeated scans on the same instance.
                             BeforeTotalSize += fs.Length;
                         }
 
@@ -434,7 +434,9 @@ namespace ZALRELIN.Device.IOS
                     try
                     {
                         filename = Path.GetFileName(item.path);
-                        SavePath = Path.Combine(SaveCompressDir, filename);
+                        // The device folders are kept, so two photos of one name don't share a backup.
+                        SavePath = Path.Combine(SaveCompressDir, item.path.TrimStart('/'));
+                        Directory.CreateDirectory(Path.GetDirectoryName(SavePath));
 
                         //备份未经压缩的图片
                         bool isRet = AFCFileServiceRubbishHelper.ExportFileToPC(FileSystem, item.path, SavePath);
@@ -442,15 +444,13 @@ namespace ZALRELIN.Device.IOS
                         if (isRet)
                         {
                             FileInfo info = new FileInfo(SavePath);
-                            BeforeSize += info.Length;
 
                             byte[] newByte = CompressEveryImage(SavePath);
                             // An empty result means compression or EXIF splicing failed. In that
-                            // case the device file is left untouched.
-                            if (newByte != null && newByte.Length > 0)
+                            // case, or when the write fails, the photo counts toward no saving.
+                            if (newByte != null && newByte.Length > 0 && AFCFileServiceRubbishHelper.ImportFileToDev(FileSystem, newByte, item.path))
                             {
-                                AFCFileServiceRubbishHelper.ImportFileToDev(FileSystem, newByte, item.path);
-
+                                BeforeSize += info.Length;
                                 AfterSize += newByte.Length;
                                 if (CompressChange != null)
                                 {
@@ -488,14 +488,14 @@ namespace ZALRELIN.Device.IOS
                 bret = false;
             }
 
-            if (bret)
+            if (bret && !bCancel)
             {
                 progress.SESyncResult = SyncResult.Succeeded;
             }
             else
             {
-                // After a cancel with nothing replaced, the Canceled status set in the loop is
-                // kept rather than overwritten with Failed.
+                // After a cancel, the Canceled status set in the loop is kept rather than
+                // overwritten with Succeeded or Failed.
                 if(!bCancel)
                     progress.SESyncResult = SyncResult.Failed;
             }
