@@ -367,13 +367,13 @@ namespace A
                         __RI.AddRange(__retlist);
                         __RI.TotalFileSize += __retlist.TotalFileSize;
                         __RI.TotalCounts += __retlist.TotalCounts;
-                        // The child's AB is added twice here, once at each of these two lines.
-                        __RI.AB += __retlist.AB;
-                        __RI.AB += __retlist.AB;
+                        __RI.SelectedCount += __retlist.SelectedCount;
+                        __RI.SelectedSize += __retlist.SelectedSize;
                     }
                 }
 
-                FSJ[] __files1 = ASJ.ft(device, directoryPath, QYE.B, fileCallback, app.DisplayName);
+                // fileCallback is called once per file in the loop below, not by the listing.
+                FSJ[] __files1 = ASJ.ft(device, directoryPath, QYE.B, null, app.DisplayName);
 
                 foreach (var __file in __files1)
                 {
@@ -420,9 +420,8 @@ namespace A
                         if (rubbishCallback != null)
                         {
                             rubbishCallback(device, __fi);
-                            // The count and the size are both added into the same AB field.
-                            __RI.AB += 1;                                           // 计算垃圾文件数
-                            __RI.AB += __fi.Z;                                      // 计算垃圾文件大小 
+                            __RI.SelectedCount += 1;                                // 计算垃圾文件数
+                            __RI.SelectedSize += __fi.Z;                            // 计算垃圾文件大小 
                         }
                     }
 
@@ -652,11 +651,11 @@ namespace A
                     __ret_Val = DYE.I(device.EB, __fhandle, __Buffers, ref __len);
                     if (__ret_Val != 0)
                     {
+                        __ret = false;
                         break;
                     }
 
-                    // A zero-length read ends the download. A read error also just ends the loop
-                    // and still returns true.
+                    // A zero-length read ends the download. A read error ends it with false.
                     if (__len == 0)
                     {
                         break;
@@ -667,10 +666,10 @@ namespace A
 
                     DYE.BB(device.EB, __fhandle);
 
-                    // Cancelling mid-transfer leaves a partial local file behind and still returns
-                    // true.
+                    // Cancelling mid-transfer leaves a partial local file behind and returns false.
                     if (g)
                     {
+                        __ret = false;
                         break;
                     }
                 }

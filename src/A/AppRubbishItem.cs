@@ -169,10 +169,7 @@ namespace A
             IgnoreResult result = new IgnoreResult();
             if(list.Count > 0)
             {
-                // The selected totals start at zero, so they hold only the changes from this call,
-                // not the earlier selection.
-                list.SelectedCount = 0;
-                list.SelectedSize = 0L;
+                // The selected totals change only by the files whose type changes.
                 RubbishFileItem file;
                 foreach(EMW emw in list)
                 {
@@ -205,7 +202,10 @@ namespace A
                             result.Size += file.Size;
                         }
                     }
-                    file.IgnoreType = ignoreType;
+                    if(file.IgnoreType != (AppIgnoreType)2)
+                    {
+                        file.IgnoreType = ignoreType;
+                    }
                 }
             }
             return result;

@@ -455,19 +455,14 @@ namespace A
         }
 
         /// <summary>
-        /// Reapplies an ignore type to every item in one list and rebuilds that list's selection
-        /// totals. An empty list is left as is, including its stored selection totals, and yields a
-        /// zero result.
+        /// Reapplies an ignore type to every item in one list and adjusts that list's selection
+        /// totals by the items that change. An empty list is left as is and yields a zero result.
         /// </summary>
         private OTJ ApplyIgnoreType(PTJ I, ZALRELIN.Device.AppIgnoreType Z)
         {
             OTJ result = new OTJ();
             if (I.Count > 0)
             {
-                // Selection totals restart at zero here, so the adds below count only items whose
-                // state changes in this pass.
-                I.SelectedCount = 0;
-                I.SelectedSize = 0L;
                 foreach (TPC current in I)
                 {
                     // Every item in these lists is assumed to be a QTJ; any other TPC makes the
@@ -484,8 +479,7 @@ namespace A
                         }
                         else
                         {
-                            // Because the totals were just zeroed, subtracting would go negative;
-                            // the clamps below hold them at zero.
+                            // The clamps below hold the totals at zero.
                             I.SelectedSize -= file.Z;
                             I.SelectedCount -= 1;
                             if (I.SelectedSize < 0L)
@@ -502,9 +496,11 @@ namespace A
                         result.fd++;
                         result.I += file.Z;
                     }
-                    // The new type is written even to skipped items, so IGNORE_KEY_ONLY items take
-                    // Z as well.
-                    file.CB = Z;
+                    // An IGNORE_KEY_ONLY mark stays whatever the new type is.
+                    if (file.CB != ZALRELIN.Device.AppIgnoreType.IGNORE_KEY_ONLY)
+                    {
+                        file.CB = Z;
+                    }
                 }
             }
 
