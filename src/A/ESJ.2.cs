@@ -114,8 +114,8 @@ namespace A
                 // at 100 and "</dict>" at 125 gives nEnd 103, a gap of 3, so the result is true.
                 int nEnd = Data.IndexOf(sEnd, nBegin) - sBegin.Length;
                 // The gap is under 10 only when a short value sits between the key and the end of
-                // the dict.
-                if (nEnd > 0 && nBegin > 0 && (nEnd - nBegin) < 10)
+                // the dict; that value must be true, since false is short too.
+                if (nEnd > 0 && nBegin > 0 && (nEnd - nBegin) < 10 && Data.Substring(nBegin + sBegin.Length).TrimStart().StartsWith("<true/>"))
                 {
                     bResult = true;
                 }

@@ -113,9 +113,7 @@ namespace A
                 }
                 ILJ plist = CUJ.I;
                 byte[] data = DUJ.I;
-                // This two-argument constructor asks for read and write access; a denial throws
-                // and the catch turns it into false.
-                using (System.IO.FileStream stream = new System.IO.FileStream(plistPath, System.IO.FileMode.Open))
+                using (System.IO.FileStream stream = new System.IO.FileStream(plistPath, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                 {
                     // The checked cast throws OverflowException for a file over int.MaxValue
                     // bytes, which also ends in false.

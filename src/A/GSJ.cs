@@ -198,19 +198,20 @@ namespace A
                         // bytesRead goes in as the request size and comes back as the count
                         // received.
                         status = OZ.I(I.EB, fileHandle, buffer, ref bytesRead);
-                        // A non-zero status and a zero count both end the loop normally, and the
-                        // method still returns true.
+                        // A zero count ends the loop normally; a non-zero status ends it with false.
                         if (status != 0 || bytesRead == 0)
                         {
+                            success = status == 0;
                             break;
                         }
                         target.Write(buffer, 0, bytesRead);
                         target.Flush();
                         OZ.BB(I.EB, fileHandle);
                         // A stop mid-read keeps the chunks already written, leaving a partial
-                        // local file, and still returns true.
+                        // local file, and returns false.
                         if (g)
                         {
+                            success = false;
                             break;
                         }
                     }

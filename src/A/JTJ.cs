@@ -250,13 +250,19 @@ namespace A
                 flag = JTJ.OpenSqlite(dbPath, out con);
                 if (flag)
                 {
-                    // This command is not in a using block, so an exception from ExecuteNonQuery
-                    // skips both Dispose and the close of the connection.
-                    SQLiteCommand command = new SQLiteCommand(con);
-                    command.CommandText = QUJ.YSJ;
-                    command.ExecuteNonQuery();
-                    command.Dispose();
-                    bool closed = JTJ.CloseSqliteConnection(con);
+                    // Dispose and the close of the connection run even when ExecuteNonQuery throws.
+                    using (SQLiteCommand command = new SQLiteCommand(con))
+                    {
+                        command.CommandText = QUJ.YSJ;
+                        try
+                        {
+                            command.ExecuteNonQuery();
+                        }
+                        finally
+                        {
+                            bool closed = JTJ.CloseSqliteConnection(con);
+                        }
+                    }
                 }
             }
             catch (System.Exception ex)

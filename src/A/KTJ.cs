@@ -11,7 +11,7 @@ namespace A
     internal static class KTJ
     {
         ///随机字母表
-        private static char[] constant;
+        private static char[] constant = "abcdefghijklmnopqrstuvwxyz".ToCharArray();
 
         /// <summary>
         /// 得到指定路径的目录名
@@ -87,7 +87,7 @@ namespace A
                 ///截掉前半部分
                 string second = search.Substring(index);
                 ///截掉后半部分
-                int index2 = index + second.IndexOf(end);
+                int index2 = search.IndexOf(end, index + start.Length);
 
                 int traceLength = index2 - index - start.Length;
                 if (index + start.Length >= search.Length)
@@ -154,11 +154,13 @@ namespace A
                 }
                 FileInfo fileInfo = new FileInfo(filePathName);
                 fileData = new byte[fileInfo.Length];
-                FileStream fileStream = new FileStream(filePathName, FileMode.Open);
-                // A single Read may return fewer bytes than requested, and its count is not
-                // checked. A cast above int.MaxValue also overflows here.
-                fileStream.Read(fileData, 0, (int)fileInfo.Length);
-                fileStream.Close();
+                using (FileStream fileStream = new FileStream(filePathName, FileMode.Open))
+                {
+                    // A single Read may return fewer bytes than requested, and its count is not
+                    // checked. A cast above int.MaxValue also overflows here.
+                    fileStream.Read(fileData, 0, (int)fileInfo.Length);
+                    fileStream.Close();
+                }
             }
             catch (System.Exception ex)
             {
@@ -241,10 +243,7 @@ namespace A
 
             for (int i = 0; i < 4; i++)
             {
-                // Next(0, 25) never returns 25, so only the first 25 entries of constant can be
-                // chosen. constant is never assigned in this class, so it must be set before this
-                // method is called.
-                int number = ran.Next(0, 25);
+                int number = ran.Next(0, constant.Length);
                 builder.Insert(i, (char)constant.GetValue(number));
             }
             return builder.ToString();
@@ -264,10 +263,9 @@ namespace A
             long uuid = 0;
             for (int i = 0; i < 8; i++)
             {
-                // Each step adds one byte, 0 to 255, then shifts left by 8. After eight steps the
-                // first byte has been shifted out of the 64 bits and the low byte is always 0.
-                uuid = uuid + ran.Next(Int32.MaxValue) % 256;
+                // Each step shifts left by 8, then adds one byte, 0 to 255, so all eight bytes vary.
                 uuid <<= 8;
+                uuid = uuid + ran.Next(Int32.MaxValue) % 256;
             }
             return uuid;
         }
@@ -287,10 +285,9 @@ namespace A
 
             for (int i = 0; i < 4; i++)
             {
-                // Same scheme in 32 bits: the first byte is shifted out, the low byte is always 0,
-                // and the result can be negative.
-                uuid = uuid + ran.Next(Int32.MaxValue) % 256;
+                // Same scheme in 32 bits; the result can be negative.
                 uuid <<= 8;
+                uuid = uuid + ran.Next(Int32.MaxValue) % 256;
             }
 
             return uuid;

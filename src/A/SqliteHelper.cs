@@ -189,13 +189,19 @@ namespace A
                 result = Open(databasePath, out connection);
                 if(result)
                 {
-                    SQLiteCommand command = new SQLiteCommand(connection);
-                    command.CommandText = HEX.I(25425);
-                    command.ExecuteNonQuery();
-                    command.Dispose();
-                    // Close is skipped when ExecuteNonQuery throws, so the connection is left open
-                    // on that path.
-                    Close(connection);
+                    using(SQLiteCommand command = new SQLiteCommand(connection))
+                    {
+                        command.CommandText = HEX.I(25425);
+                        // Close runs even when ExecuteNonQuery throws.
+                        try
+                        {
+                            command.ExecuteNonQuery();
+                        }
+                        finally
+                        {
+                            Close(connection);
+                        }
+                    }
                 }
             }
             catch(Exception ex)
@@ -283,9 +289,7 @@ namespace A
             {
                 JKN.I(StringConcat2.Concat(HEX.I(25807), ex.Message), MKN.Error);
                 result = false;
-                // If the constructor threw, connection is still null here and this Close call
-                // throws out of the catch.
-                connection.Close();
+                connection?.Close();
                 connection = null;
             }
             return result;
@@ -308,7 +312,7 @@ namespace A
             {
                 JKN.I(StringConcat2.Concat(HEX.I(25807), ex.Message), MKN.Error);
                 result = false;
-                connection.Close();
+                connection?.Close();
                 connection = null;
             }
             return result;
@@ -390,7 +394,7 @@ namespace A
             }
             try
             {
-                FileStream stream = new FileStream(path, FileMode.Open);
+                FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read);
                 // The buffer is sized by casting Length to int, so a file over 2 GB cannot fit.
                 byte[] buffer = YEX.I((int)stream.Length);
                 long remaining = stream.Length;

@@ -168,7 +168,7 @@ namespace A
                 Dictionary<string, object> plist = null;
                 byte[] data = null;
 
-                using (FileStream stream = new FileStream(plistPath, FileMode.Open))
+                using (FileStream stream = new FileStream(plistPath, FileMode.Open, FileAccess.Read))
                 {
                     // The checked cast throws OverflowException for files larger than int.MaxValue
                     // bytes. That exception lands in the catch below and yields false.

@@ -21,7 +21,7 @@ namespace ZALRELIN.Device.IOS.SpaceClean
             bool IsSqlite = true;
             try
             {
-                using (FileStream fsRead = new FileStream(dbpath, FileMode.Open))
+                using (FileStream fsRead = new FileStream(dbpath, FileMode.Open, FileAccess.Read))
                 {
                     try
                     {
@@ -67,7 +67,8 @@ namespace ZALRELIN.Device.IOS.SpaceClean
                     }
                     catch (Exception)
                     {
-                        IsSqlite = CloseSQLite(databaseHandle);                    
+                        CloseSQLite(databaseHandle);
+                        IsSqlite = false;
                     }
                 }
             }
@@ -393,9 +394,7 @@ namespace ZALRELIN.Device.IOS.SpaceClean
             {
                 Loger.WriteLine("OpenSQLite failed : " + e.Message, LogLevel.LOGLVL_ERROR);
                 IsOpen = false;
-                // If the SQLiteConnection constructor itself threw, sqlconn is still null here and
-                // this Close throws out of the catch.
-                sqlconn.Close();
+                sqlconn?.Close();
                 sqlconn = null;
             }
             return IsOpen;
@@ -412,7 +411,7 @@ namespace ZALRELIN.Device.IOS.SpaceClean
                     return false;
                 }
                 // The password is put into the connection string as it is, so a ';' inside it
-                // would break the string.
+                // breaks the string and the open fails.
                 string constr = string.Format("Data Source={0};Password={1};Version=3;", dbpath, password);
                 sqlconn = new SQLiteConnection(constr);
                 sqlconn.Open();
@@ -421,7 +420,7 @@ namespace ZALRELIN.Device.IOS.SpaceClean
             {
                 Loger.WriteLine("OpenSQLite failed : " + e.Message, LogLevel.LOGLVL_ERROR);
                 IsOpen = false;
-                sqlconn.Close();
+                sqlconn?.Close();
                 sqlconn = null;
             }
             return IsOpen;
@@ -504,7 +503,7 @@ namespace ZALRELIN.Device.IOS.SpaceClean
              
             try
             {
-                FileStream pFileStream = new FileStream(dbpath, FileMode.Open);
+                FileStream pFileStream = new FileStream(dbpath, FileMode.Open, FileAccess.Read);
 
                 // An array cannot exceed int.MaxValue elements, so the branches for files above 2
                 // GB cannot get past this allocation.
