@@ -130,6 +130,8 @@ namespace A
         {
             string directory;
             // A failure on one folder is swallowed so the rest are still deleted.
+            lock (KYX.backupDirectories)
+            {
             foreach (var entry in KYX.backupDirectories)
             {
                 directory = entry;
@@ -144,6 +146,7 @@ namespace A
                 catch
                 {
                 }
+            }
             }
         }
         public bool WL(string path)
@@ -189,22 +192,25 @@ namespace A
         
 		/// <summary>
 		/// Copies only when the sync succeeded, or was cancelled with error code 0, so a partial
-		/// backup is still harvested after a clean cancel.
+		/// backup is still harvested after a clean cancel; any other ending is a failure.
 		/// </summary>
 		private bool FinishBackup(YMN task, object state)
 		{
 			try
 			{
-				bool succeeded = true;
 				XJN sync = JFX.I(state);
 				bool attached = task.BB(sync);
 				XAN result = sync.HB(-1);
-                if (result.IsSuccessCompleted || (result.Cancelled && result.ErrorCode == 0))
+				bool succeeded = result.IsSuccessCompleted || (result.Cancelled && result.ErrorCode == 0);
+                if (succeeded)
 				{
 					// Records the path once, so Dispose later deletes it.
-					if (!KYX.backupDirectories.Contains(backupPath))
+					lock (KYX.backupDirectories)
 					{
-						KYX.backupDirectories.Add(backupPath);
+						if (!KYX.backupDirectories.Contains(backupPath))
+						{
+							KYX.backupDirectories.Add(backupPath);
+						}
 					}
 					
 					string devicePath = KEN.I(backupPath, (this.device.ZW.I));

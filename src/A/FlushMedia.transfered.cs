@@ -85,18 +85,18 @@ namespace A
                             break;
                         }
                         bool hasPath = !string.IsNullOrEmpty(info.DL);
+                        deleted = false;
                         if (hasPath)
                         {
                             deleted = fileService.QL(info.DL);
                             if (deleted)
                             {
                                 // Stays true after the first deletion succeeds, so one success
-                                // makes the whole run count as successful and later items are
-                                // still reported as cleaned.
+                                // makes the whole run count as successful.
                                 succeeded = true;
                             }
                         }
-                        bool notify = succeeded && cleanedHandler != null;
+                        bool notify = deleted && cleanedHandler != null;
                         if (notify)
                         {
                             cleanedHandler(this, (EMW)info);

@@ -38,6 +38,7 @@ namespace A
 		{
 			bool succeeded = true;
 			this.cancelled = false;
+			KGX.g = false;
 			this.items.Clear();
             progress.HQ(10);
             try
@@ -51,6 +52,10 @@ namespace A
                         this.items = KGX.I((RVL)service, HEX.I(488), ZALRELIN.Device.RubbishFileType.SMS, cleanedHandler, currentHandler, HEX.I(22996));
                         progress.HQ(80);
                     }
+					else
+					{
+						succeeded = false;
+					}
 				}
             }
 			catch (Exception ex)
@@ -86,7 +91,8 @@ namespace A
 
 		public bool I(NEX items, LEX progress, AMW cleanedHandler, TMW currentHandler)
 		{
-			bool succeeded = false;
+			bool succeeded = items.Count == 0;
+			this.cancelled = false;
 			progress.HQ(10);
 			try
 			{
@@ -96,9 +102,7 @@ namespace A
 					if (connected)
 					{
                         progress.HQ(30);
-						// Throws DivideByZeroException on an empty list; the catch turns that into
-						// a failure.
-						int step = 70 / items.Count;
+						int step = 70 / Math.Max(1, items.Count);
 						int percent = 30;
 						foreach (var item in items)
 						{
@@ -118,7 +122,7 @@ namespace A
 							{
 								succeeded = true;
 							}
-							bool notify = succeeded && cleanedHandler != null;
+							bool notify = deleted && cleanedHandler != null;
 							if (notify)
 							{
 								cleanedHandler(this, (EMW)info);

@@ -63,7 +63,7 @@ namespace A
 
         public bool I(NEX items, LEX progress, AMW cleanedHandler, TMW currentHandler)
         {
-            bool succeeded = true;
+            bool succeeded = false;
             fileService = device.I;
             cancelled = false;
             KGX.I(fileService, false);
@@ -71,7 +71,7 @@ namespace A
             bool result;
             if (empty)
             {
-                result = succeeded;
+                result = true;
             }
             else
             {
@@ -101,11 +101,9 @@ namespace A
                         bool deleted = fileService.QL(info.DL);
                         if (deleted)
                         {
-                            // Succeeded starts as true, so the run reports success even when no
-                            // deletion works.
                             succeeded = true;
                         }
-                        bool notify = succeeded && cleanedHandler != null;
+                        bool notify = deleted && cleanedHandler != null;
                         if (notify)
                         {
                             cleanedHandler(this, (EMW)info);
