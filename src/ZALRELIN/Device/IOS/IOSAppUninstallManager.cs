@@ -18,11 +18,11 @@ namespace ZALRELIN.Device.IOS
         /// <returns></returns>
         public IAsyncTask ScanApps(int scoring, AppItemChangedHandler clearArea, AppItemChangedHandler filter, ZALRELIN.Device.SyncCompletedHandler syncCompletedHandler, object tag)
         {
-            ScanAppTask __task = new ScanAppTask(this, scoring, clearArea, filter, syncCompletedHandler, tag);
+            ScanAppTask task = new ScanAppTask(this, scoring, clearArea, filter, syncCompletedHandler, tag);
             // Passing false to Start starts the scan task without suspending it.
-            bool __RB = __task.Start(false);            // 不挂起
+            task.Start(false);            // 不挂起
 
-            return __task;
+            return task;
         }
         #endregion
 
@@ -34,11 +34,11 @@ namespace ZALRELIN.Device.IOS
         public IAsyncTask UninstallApps(System.Collections.Generic.List<IAppItem> clearList,
                            AppItemChangedHandler clearArea, AppUninstallResultHandler clearOption, ZALRELIN.Device.SyncCompletedHandler syncCompletedHandler, object tag)
         {
-            UninstallAppTask __task = new UninstallAppTask(this, clearList, clearArea, clearOption, syncCompletedHandler, tag);
+            UninstallAppTask task = new UninstallAppTask(this, clearList, clearArea, clearOption, syncCompletedHandler, tag);
             // Passing false starts the shared-folder clearing task without suspending it.
-            bool __RB = __task.Start(false);            // 不挂起
+            task.Start(false);            // 不挂起
 
-            return __task;
+            return task;
         }
         #endregion
 
@@ -48,14 +48,14 @@ namespace ZALRELIN.Device.IOS
         /// </summary>
         public void Dispose()
         {
-            if (j != null)
+            if (appManager != null)
             {
-                j = null;
+                appManager = null;
             }
-            // After Dispose, i is replaced and j may be replaced, so calling AppList or Clear
+            // After Dispose, appList is replaced and appManager may be replaced, so calling AppList or Clear
             // afterwards may fail.
-            this.i.Clear();
-            this.i = null;
+            this.appList.Clear();
+            this.appList = null;
         }
         #endregion
         #region public System.Collections.Generic.List<IAppItem> AppList
@@ -63,15 +63,15 @@ namespace ZALRELIN.Device.IOS
         {
             get
             {
-                return this.i;
+                return this.appList;
             }
         }
         #endregion
         #region public int AppCount
         public int AppCount
         {
-            set { this.k = value; }
-            get { return this.k; }
+            set { this.appCount = value; }
+            get { return this.appCount; }
         }
         #endregion
         #region public System.Collections.Generic.List<IAppItem> UnignoredAppList
@@ -79,7 +79,7 @@ namespace ZALRELIN.Device.IOS
         {
             get
             {
-                return this.l;
+                return this.unignoredAppList;
             }
         }
         #endregion
@@ -87,29 +87,29 @@ namespace ZALRELIN.Device.IOS
         /// <summary>
         /// 存储所有垃圾文件路径,该路径可删除
         /// </summary>
-        internal System.Collections.Generic.List<IAppItem> i = null;
+        internal System.Collections.Generic.List<IAppItem> appList = null;
         /// <summary>
         /// Built from device.BaseDevice in the constructor. ScanAppTask uses this object for scanning, and
         /// ScanAppTask.Cancel calls its SetCancle() method to stop a scan.
         /// </summary>
-        internal AppManger j = null;
+        internal AppManger appManager = null;
         /// <summary>
         /// Holds the result count written by the scan through a ref argument. Zero makes ScanAppTask scan
         /// again.
         /// </summary>
-        internal int k = 0;
+        internal int appCount = 0;
         /// <summary>
         /// Receives the scan list of apps that have no ignore rules applied.
         /// </summary>
-        internal System.Collections.Generic.List<IAppItem> l = null;
+        internal System.Collections.Generic.List<IAppItem> unignoredAppList = null;
 
         #region public IOSAppUninstallManager(IOSDevice device)
         public IOSAppUninstallManager(IOSDevice device)
         {
             this.m_device = device;
-            this.i = new System.Collections.Generic.List<IAppItem>();
-            this.j = new AppManger(device.BaseDevice);
-            this.l = new System.Collections.Generic.List<IAppItem>();
+            this.appList = new System.Collections.Generic.List<IAppItem>();
+            this.appManager = new AppManger(device.BaseDevice);
+            this.unignoredAppList = new System.Collections.Generic.List<IAppItem>();
         }
         #endregion
     }

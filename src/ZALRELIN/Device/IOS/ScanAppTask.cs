@@ -8,33 +8,33 @@ namespace ZALRELIN.Device.IOS
 {
     internal class ScanAppTask : SEAsyncTask
     {
-        IOSAppUninstallManager clearAppDevice;
+        IOSAppUninstallManager manager;
         AppItemChangedHandler clearArea;
         AppItemChangedHandler filter;
 
-        int __Scoring;
-        bool __bCancel;
+        int scoring;
+        bool bCancel;
 
         public ScanAppTask(
-           IOSAppUninstallManager device, int Scoring, AppItemChangedHandler clearArea, AppItemChangedHandler filter,
-            ZALRELIN.Device.SyncCompletedHandler SyncComletedHandler, object tag)
-           : base(SyncComletedHandler, tag)
+           IOSAppUninstallManager manager, int scoring, AppItemChangedHandler clearArea, AppItemChangedHandler filter,
+            ZALRELIN.Device.SyncCompletedHandler syncCompletedHandler, object tag)
+           : base(syncCompletedHandler, tag)
         {
-            this.clearAppDevice = device;
+            this.manager = manager;
             this.clearArea = clearArea;
             this.filter = filter;
-            this.__Scoring = Scoring;
+            this.scoring = scoring;
         }
 
         public override void Cancel()
         {
-            // Sets the local cancel flag and calls j.SetCancle() before base.Cancel(), so any retry loop
+            // Sets the local cancel flag and calls appManager.SetCancle() before base.Cancel(), so any retry loop
             // currently running exits at its next check.
-            __bCancel = true;
+            bCancel = true;
 
-            if (clearAppDevice.j != null)
+            if (manager.appManager != null)
             {
-                bool __suc = clearAppDevice.j.SetCancle();
+                manager.appManager.SetCancle();
             }
 
             base.Cancel();
@@ -44,33 +44,33 @@ namespace ZALRELIN.Device.IOS
         {
             try
             {
-                __bCancel = false;
+                bCancel = false;
                 base.SyncResult = SyncResult.Completed;
-                this.clearAppDevice.i.Clear();
+                this.manager.appList.Clear();
 
-                List<AppItemInfo> __retlist = new List<AppItemInfo>();
-                List<AppItemInfo> __retListNoIg = new List<AppItemInfo>();
+                List<AppItemInfo> apps = new List<AppItemInfo>();
+                List<AppItemInfo> unignoredApps = new List<AppItemInfo>();
 
                 // 重复扫描的次数   
-                this.clearAppDevice.l.Clear();
-                this.clearAppDevice.k = 0;
+                this.manager.unignoredAppList.Clear();
+                this.manager.appCount = 0;
                 int iScoringLoopCount = 0;
                 // The scan is retried while it returns a zero count, up to six attempts about 300
                 // ms apart. An empty result after the last attempt is accepted as-is.
-                while (clearAppDevice.k == 0 && !__bCancel)
+                while (manager.appCount == 0 && !bCancel)
                 {
                     Trace.Flush();
-                    __retlist = this.clearAppDevice.j.GetApps(
-                        ref clearAppDevice.k, ref __retListNoIg,
-                        this.__Scoring,
+                    apps = this.manager.appManager.GetApps(
+                        ref manager.appCount, ref unignoredApps,
+                        this.scoring,
                         this.clearArea, this.filter, this);
 
                     // 超过重复扫描默认值则退出扫描  
                     iScoringLoopCount += 1;
 
-                    if (this.clearAppDevice.k == 0)
+                    if (this.manager.appCount == 0)
                     {
-                        if (!__bCancel)
+                        if (!bCancel)
                         {
                             if (iScoringLoopCount > 5)
                             {
@@ -87,13 +87,13 @@ namespace ZALRELIN.Device.IOS
 
                 // The shared lists are filled only after the loop finishes, so readers never see
                 // half-finished results.
-                foreach (var __iLsit in __retlist)
+                foreach (var app in apps)
                 {
-                    this.clearAppDevice.i.Add(__iLsit);
+                    this.manager.appList.Add(app);
                 }
-                foreach (var __ifLsit in __retListNoIg)
+                foreach (var unignoredApp in unignoredApps)
                 {
-                    this.clearAppDevice.l.Add(__ifLsit);
+                    this.manager.unignoredAppList.Add(unignoredApp);
                 }
             }
             catch (System.Exception e)

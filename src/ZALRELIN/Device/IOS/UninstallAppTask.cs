@@ -13,18 +13,18 @@ namespace ZALRELIN.Device.IOS
     /// </summary>
     internal class UninstallAppTask : SEAsyncTask
 {
-    private IOSAppUninstallManager oDeleteOperation;
-    private List<IAppItem> poDelFileList;
-    private AppItemChangedHandler poDelProgress;
-    private AppUninstallResultHandler poSearchResult;
-    private bool pbDone;
-    public UninstallAppTask(IOSAppUninstallManager oDeleteOperation, List<IAppItem> poDelFileList, AppItemChangedHandler poDelProgress, AppUninstallResultHandler poSearchResult, ZALRELIN.Device.SyncCompletedHandler OnSyncCompleted, object syncCookie)
+    private IOSAppUninstallManager manager;
+    private List<IAppItem> apps;
+    private AppItemChangedHandler uninstallStarting;
+    private AppUninstallResultHandler uninstallResult;
+    private bool bCancel;
+    public UninstallAppTask(IOSAppUninstallManager manager, List<IAppItem> apps, AppItemChangedHandler uninstallStarting, AppUninstallResultHandler uninstallResult, ZALRELIN.Device.SyncCompletedHandler OnSyncCompleted, object syncCookie)
 			: base(OnSyncCompleted, syncCookie)
 		{
-			this.oDeleteOperation = oDeleteOperation;
-            this.poDelFileList = poDelFileList;
-            this.poDelProgress = poDelProgress;
-            this.poSearchResult = poSearchResult;
+			this.manager = manager;
+            this.apps = apps;
+            this.uninstallStarting = uninstallStarting;
+            this.uninstallResult = uninstallResult;
 	}
 
 		protected override bool OnWork(object sender)
@@ -36,40 +36,40 @@ namespace ZALRELIN.Device.IOS
         {
 
             // A null or empty list fails at once and still signals completion.
-            if (poDelFileList == null || poDelFileList.Count == 0)
+            if (apps == null || apps.Count == 0)
             {
                 base.SyncResult = SyncResult.Failed;
                 base.FireCompleted(base.SyncResult == SyncResult.Completed);
                 return false;
             }
 
-            Trace.WriteLine(String.Format("DelFileCount: <{0}>", poDelFileList.Count));
+            Trace.WriteLine(String.Format("DelFileCount: <{0}>", apps.Count));
 
             int iProgress = 0;
 
             base.SyncResult = SyncResult.Completed;
-            foreach (IAppItem oCurFile in poDelFileList)
+            foreach (IAppItem item in apps)
             {
-                AppItemInfo oFile = (AppItemInfo)oCurFile;
+                AppItemInfo app = (AppItemInfo)item;
                 // Cancellation is checked before each file, so the file already in progress
                 // finishes first.
-                if (pbDone)
+                if (bCancel)
                 {
                     base.SyncResult = SyncResult.Canceled;
                     break;
                 }
                 
-                RaiseStartCallback(oFile);
+                RaiseStartCallback(app);
                 DoProgressCallback(ref iProgress);
 
-                Trace.WriteLine("DelFileNum: [" + iProgress.ToString() + "] DelFileName: [" + oFile.DisplayName);
+                Trace.WriteLine("DelFileNum: [" + iProgress.ToString() + "] DelFileName: [" + app.DisplayName);
 
-                bool bDel = oDeleteOperation.j.RemoveApps(new AppItemInfo[] { oFile }, null);
+                bool bRemoved = manager.appManager.RemoveApps(new AppItemInfo[] { app }, null);
 
-                Trace.WriteLine("Server Respond Delete file this try:" + (bDel ? "Success" : "Failed"));
+                Trace.WriteLine("Server Respond Delete file this try:" + (bRemoved ? "Success" : "Failed"));
                 // Pauses between deletions. This delay sets the pace of the whole run.
                 System.Threading.Thread.Sleep(2500);
-                RaiseFinishedCallback(oFile, bDel);
+                RaiseFinishedCallback(app, bRemoved);
                 DoProgressCallback(ref iProgress);
             }
 
@@ -96,7 +96,7 @@ namespace ZALRELIN.Device.IOS
     private void DoProgressCallback(ref int iProgress)
     {
         iProgress++;
-        base.OnProgress(iProgress * 100 / (poDelFileList.Count * 2));
+        base.OnProgress(iProgress * 100 / (apps.Count * 2));
     }
 
 
@@ -105,17 +105,17 @@ namespace ZALRELIN.Device.IOS
     /// </summary>
     public override void Cancel()
     {
-        pbDone = true;
+        bCancel = true;
         base.Cancel();
     }
 
-    private void RaiseStartCallback(AppItemInfo oItem)
+    private void RaiseStartCallback(AppItemInfo app)
     {
         try
         {
-            if (poDelProgress != null)
+            if (uninstallStarting != null)
             {
-                poDelProgress((IAppItem)oItem);
+                uninstallStarting(app);
             }
         }
         catch (System.Exception ex)
@@ -125,15 +125,14 @@ namespace ZALRELIN.Device.IOS
 
     }
 
-    private void RaiseFinishedCallback(AppItemInfo oItem, bool bhit)
+    private void RaiseFinishedCallback(AppItemInfo app, bool bRemoved)
     {
         try
         {
-            if (poSearchResult != null)
+            if (uninstallResult != null)
             {
-                System.Object swho = this;
-                AppUninstallResult oDelFileResult = new AppUninstallResult((IAppItem)oItem, bhit ? SyncResult.Completed : SyncResult.Failed);
-                poSearchResult(swho, oDelFileResult);
+                AppUninstallResult result = new AppUninstallResult(app, bRemoved ? SyncResult.Completed : SyncResult.Failed);
+                uninstallResult(this, result);
             }
         }
         catch (System.Exception ex)
