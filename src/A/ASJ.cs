@@ -50,7 +50,7 @@ namespace A
             if (__status != 0)
             {
                 // 查询文件失败
-                VPK.I(HUJ.I(WTJ.I(491), ((int)__status).ToString(), WTJ.I(560), directoryPath), UPK.B);
+                VPK.I(HUJ.I(WTJ.I(491), __status.ToString(), WTJ.I(560), directoryPath), UPK.B);
             }
             else if (__status == 0)
             {

@@ -7,36 +7,34 @@ namespace A
     /// <summary>
     /// Holds the details of one app as shown for clean-up.
     /// </summary>
-    public class XYX : QMW
+    public class AppItemInfo : QMW
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]private string displayName;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]private string identifier;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]private string path;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]private Bitmap icon;
-        public IYX bj;
-        public ZALRELIN.Device.AppIgnoreType bk;
+        public IYX Type;
+        public ZALRELIN.Device.AppIgnoreType IgnoreType;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]private DateTime lastUseTime;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]private long appSize;
-        public long bn;
+        public long DataSize;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]private string version;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]private string installTime;
         /// <summary>
         /// Every property starts from a non-null default: empty strings, zero sizes and
         /// DateTime.MinValue as "never used"; the icon stays null.
         /// </summary>
-        public XYX()
+        public AppItemInfo()
         {
             this.DisplayName = string.Empty;
             this.Indentifier = string.Empty;
             this.Path = string.Empty;
             // New entries count as user-installed apps with no ignore mode until set otherwise.
-            this.bj = IYX.user_installed_apps;
-            this.bk = ZALRELIN.Device.AppIgnoreType.none;
-            DateTime minValue = DateTime.MinValue;
-
-            this.LastUseTime = minValue;
+            this.Type = IYX.user_installed_apps;
+            this.IgnoreType = ZALRELIN.Device.AppIgnoreType.None;
+            this.LastUseTime = DateTime.MinValue;
             this.AppSize = 0L;
-            this.bn = 0L;
+            this.DataSize = 0L;
             this.Version = string.Empty;
             this.InstallTime = string.Empty;
         }

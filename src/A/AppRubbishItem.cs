@@ -6,7 +6,7 @@ namespace A
     /// Junk for one app kept in three lists; the count and size getters always recompute from the
     /// lists and overwrite the stored field.
     /// </summary>
-    internal class AppRubbishItem : XYX, GMW, QMW
+    internal class AppRubbishItem : AppItemInfo, GMW, QMW
     {
         public AppRubbishItem(AppRubbishCollection owner, JVL device)
         {
@@ -14,16 +14,16 @@ namespace A
             this.device = device;
             this.selectedCount = 0;
             this.selectedSize = 0L;
-            this.firstList = new RubbishFileList();
-            this.secondList = new RubbishFileList();
-            this.thirdList = new RubbishFileList();
+            this.cacheList = new RubbishFileList();
+            this.cookieList = new RubbishFileList();
+            this.tempList = new RubbishFileList();
         }
 
         public long TotalSize
         {
             get
             {
-                this.totalSize = this.firstList.TotalFileSize + this.secondList.TotalFileSize + this.thirdList.TotalFileSize;
+                this.totalSize = this.cacheList.TotalFileSize + this.cookieList.TotalFileSize + this.tempList.TotalFileSize;
                 return this.totalSize;
             }
             set
@@ -36,7 +36,7 @@ namespace A
         {
             get
             {
-                this.totalCount = this.firstList.TotalCounts + this.secondList.TotalCounts + this.thirdList.TotalCounts;
+                this.totalCount = this.cacheList.TotalCounts + this.cookieList.TotalCounts + this.tempList.TotalCounts;
                 return this.totalCount;
             }
             set
@@ -49,7 +49,7 @@ namespace A
         {
             get
             {
-                this.selectedSize = this.firstList.SelectedSize + this.secondList.SelectedSize + this.thirdList.SelectedSize;
+                this.selectedSize = this.cacheList.SelectedSize + this.cookieList.SelectedSize + this.tempList.SelectedSize;
                 return this.selectedSize;
             }
             set
@@ -62,7 +62,7 @@ namespace A
         {
             get
             {
-                this.selectedCount = this.firstList.SelectedCount + this.secondList.SelectedCount + this.thirdList.SelectedCount;
+                this.selectedCount = this.cacheList.SelectedCount + this.cookieList.SelectedCount + this.tempList.SelectedCount;
                 return this.selectedCount;
             }
             set
@@ -70,75 +70,75 @@ namespace A
                 this.selectedCount = value;
             }
         }
-        public void SetFirstList(RubbishFileList list)
+        public void SetCacheList(RubbishFileList list)
         {
-            this.firstList = list;
+            this.cacheList = list;
         }
 
-        public void SetSecondList(RubbishFileList list)
+        public void SetCookieList(RubbishFileList list)
         {
-            this.secondList = list;
+            this.cookieList = list;
         }
 
-        public void SetThirdList(RubbishFileList list)
+        public void SetTempList(RubbishFileList list)
         {
-            this.thirdList = list;
+            this.tempList = list;
         }
 
-        public YMW FirstList
+        public YMW CacheList
         {
             get
             {
-                return this.firstList;
+                return this.cacheList;
             }
         }
 
-        public YMW SecondList
+        public YMW CookieList
         {
             get
             {
-                return this.secondList;
+                return this.cookieList;
             }
         }
 
-        public YMW ThirdList
+        public YMW TempList
         {
             get
             {
-                return this.thirdList;
+                return this.tempList;
             }
         }
 
         /// <summary>
-        /// Type 2 maps to the first list and type 1 to the second; type 0 applies to all three and
-        /// sums the results; other values return an empty result.
+        /// Cache, Cookie and Temp each map to their own list; Total applies to all three and sums the
+        /// results; other values return an empty result.
         /// </summary>
         public IgnoreResult SetIgnore(AppRubbishType rubbishType, AppIgnoreType ignoreType)
         {
             IgnoreResult result = new IgnoreResult();
             switch(rubbishType)
             {
-                case (AppRubbishType)2:
-                    this.firstList.IgnoreType = ignoreType;
-                    result = this.ApplyIgnore(this.firstList, ignoreType);
+                case AppRubbishType.Cache:
+                    this.cacheList.IgnoreType = ignoreType;
+                    result = this.ApplyIgnore(this.cacheList, ignoreType);
                     break;
-                case (AppRubbishType)1:
-                    this.secondList.IgnoreType = ignoreType;
-                    result = this.ApplyIgnore(this.secondList, ignoreType);
+                case AppRubbishType.Cookie:
+                    this.cookieList.IgnoreType = ignoreType;
+                    result = this.ApplyIgnore(this.cookieList, ignoreType);
                     break;
-                case (AppRubbishType)3:
-                    this.thirdList.IgnoreType = ignoreType;
-                    result = this.ApplyIgnore(this.thirdList, ignoreType);
+                case AppRubbishType.Temp:
+                    this.tempList.IgnoreType = ignoreType;
+                    result = this.ApplyIgnore(this.tempList, ignoreType);
                     break;
-                case (AppRubbishType)0:
-                    this.secondList.IgnoreType = ignoreType;
-                    this.firstList.IgnoreType = ignoreType;
-                    this.thirdList.IgnoreType = ignoreType;
-                    IgnoreResult first = this.ApplyIgnore(this.firstList, ignoreType);
-                    IgnoreResult second = this.ApplyIgnore(this.secondList, ignoreType);
-                    IgnoreResult third = this.ApplyIgnore(this.thirdList, ignoreType);
-                    result.Size = first.Size + second.Size + third.Size;
-                    result.Count = first.Count + second.Count + third.Count;
+                case AppRubbishType.Total:
+                    this.cookieList.IgnoreType = ignoreType;
+                    this.cacheList.IgnoreType = ignoreType;
+                    this.tempList.IgnoreType = ignoreType;
+                    IgnoreResult cache = this.ApplyIgnore(this.cacheList, ignoreType);
+                    IgnoreResult cookie = this.ApplyIgnore(this.cookieList, ignoreType);
+                    IgnoreResult temp = this.ApplyIgnore(this.tempList, ignoreType);
+                    result.Size = cache.Size + cookie.Size + temp.Size;
+                    result.Count = cache.Count + cookie.Count + temp.Count;
                     break;
             }
             return result;
@@ -162,7 +162,7 @@ namespace A
 
         /// <summary>
         /// Updates the list's selected totals and returns how many files changed and their size;
-        /// files already marked with ignore type 2 change type but are not counted.
+        /// files already marked System keep their type and are not counted.
         /// </summary>
         private IgnoreResult ApplyIgnore(RubbishFileList list, AppIgnoreType ignoreType)
         {
@@ -176,9 +176,9 @@ namespace A
                     file = emw as RubbishFileItem;
                     if(file.IgnoreType != ignoreType)
                     {
-                        if(file.IgnoreType != (AppIgnoreType)2)
+                        if(file.IgnoreType != AppIgnoreType.System)
                         {
-                            if(ignoreType != (AppIgnoreType)1)
+                            if(ignoreType != AppIgnoreType.User)
                             {
                                 list.SelectedSize += file.Size;
                                 list.SelectedCount += 1;
@@ -202,7 +202,7 @@ namespace A
                             result.Size += file.Size;
                         }
                     }
-                    if(file.IgnoreType != (AppIgnoreType)2)
+                    if(file.IgnoreType != AppIgnoreType.System)
                     {
                         file.IgnoreType = ignoreType;
                     }
@@ -218,9 +218,9 @@ namespace A
         private JVL device;
         private long selectedSize;
         private int selectedCount;
-        private RubbishFileList firstList;
-        private RubbishFileList secondList;
-        private RubbishFileList thirdList;
+        private RubbishFileList cacheList;
+        private RubbishFileList cookieList;
+        private RubbishFileList tempList;
 
     }
 }

@@ -1,65 +1,65 @@
 using ZALRELIN;
 
 namespace A {
-    public class ZSJ : GSJ {
+    public class IOSManagers : IiOSManagers {
         #region 서비스
 
         NYF device;
 
-        BTJ backupService;
-        KSJ backupRecoveryService;
-        LTJ backupRecoveringService;
+        BTJ iTunesManager;
+        IOSImageCompressManger compressManager;
+        LTJ cleanManager;
 
-        BSJ backup;
+        IOSAppUninstallManager uninstallManager;
         #endregion
 
         #region 생성자
         /// <summary>
         /// Services below are created on first access and reused, all sharing this one device.
         /// </summary>
-        public ZSJ(CBI idebug) {
+        public IOSManagers(CBI idebug) {
             device = SVJ.I(idebug);
         }
         #endregion
 
         #region 프로퍼티
-        public ISJ I {
+        public IiTunes ITunesManager {
             get {
-                if (backupService == null) {
-                    backupService = new BTJ(device);
+                if (iTunesManager == null) {
+                    iTunesManager = new BTJ(device);
                 }
 
-                return backupService;
+                return iTunesManager;
             }
         }
 
-        public PPC Z {
+        public PPC CleanManager {
             get {
-                if (backupRecoveringService == null) {
-                    backupRecoveringService = new LTJ(device);
+                if (cleanManager == null) {
+                    cleanManager = new LTJ(device);
                 }
 
-                return backupRecoveringService;
+                return cleanManager;
             }
         }
 
-        public GPC AB {
+        public GPC CompressManager {
             get {
-                if (backupRecoveryService == null) {
-                    backupRecoveryService = new KSJ(device);
+                if (compressManager == null) {
+                    compressManager = new IOSImageCompressManger(device);
                 }
 
-                return backupRecoveryService;
+                return compressManager;
             }
         }
 
-        public CPC BB {
+        public CPC AppUninstallManager {
             get {
-                if (backup == null) {
-                    backup = new BSJ(device);
+                if (uninstallManager == null) {
+                    uninstallManager = new IOSAppUninstallManager(device);
                 }
 
-                return backup;
+                return uninstallManager;
             }
         }
         #endregion

@@ -1,20 +1,20 @@
 namespace A
 {
-    class SYX
+    class IgnoreApp
     {
-        public string I;
-        public string Z;
-        public MVL bg;
-        public ZALRELIN.Device.AppIgnoreType bh;
+        public string Identifier;
+        public string IgnorePath;
+        public MVL FileType;
+        public ZALRELIN.Device.AppIgnoreType IgnoreType;
         /// <summary>
         /// Defaults are empty strings, the File type and no ignore mode.
         /// </summary>
-        public SYX()
+        public IgnoreApp()
         {
-            this.I = string.Empty;
-            this.Z = string.Empty;
-            this.bg = MVL.File;
-            this.bh = ZALRELIN.Device.AppIgnoreType.none;
+            this.Identifier = string.Empty;
+            this.IgnorePath = string.Empty;
+            this.FileType = MVL.File;
+            this.IgnoreType = ZALRELIN.Device.AppIgnoreType.None;
         }
     }
 }

@@ -212,12 +212,12 @@ namespace A
         internal static ERX From(object value) => value as ERX;
     }
 
-    internal sealed class XyxCast
+    internal sealed class AppItemInfoCast
     {
         /// <summary>
         /// A hard cast: a wrong type throws, while null passes through.
         /// </summary>
-        internal static XYX From(object value) => (XYX)value;
+        internal static AppItemInfo From(object value) => (AppItemInfo)value;
     }
 
     internal sealed class DisposableCast

@@ -1,13 +1,13 @@
 namespace A
 {
     /// <summary>
-    /// Creates an XYX array of the given length with null entries.
+    /// Creates an AppItemInfo array of the given length with null entries.
     /// </summary>
     internal sealed class NodeArray
     {
-        internal static XYX[] Create(int length)
+        internal static AppItemInfo[] Create(int length)
         {
-            return new XYX[length];
+            return new AppItemInfo[length];
         }
     }
 }

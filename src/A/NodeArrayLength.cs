@@ -7,7 +7,7 @@ namespace A
     /// </summary>
     internal sealed class NodeArrayLength
     {
-        internal static UIntPtr Get(XYX[] nodes)
+        internal static UIntPtr Get(AppItemInfo[] nodes)
         {
             return (UIntPtr)((ulong)((long)nodes.Length));
         }

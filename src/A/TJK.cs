@@ -5,25 +5,25 @@ using System.Diagnostics;
 using VFSLibrary;
 namespace A
 {
-    public class OTJ
+    public class IgnoreChange
     {
-        public int fd;
-        public long I = 0;
-        public OTJ()
+        public int Count;
+        public long Size = 0;
+        public IgnoreChange()
         {
             // Both fields start at zero so an untouched result reads as nothing affected.
-            I = 0L;
-            fd = 0;
+            Size = 0L;
+            Count = 0;
         }
 
     }
 
-    public interface GSJ
+    public interface IiOSManagers
     {
-        ISJ I { get; }
-        PPC Z { get; }
-        GPC AB { get; }
-        CPC BB { get; }
+        IiTunes ITunesManager { get; }
+        PPC CleanManager { get; }
+        GPC CompressManager { get; }
+        CPC AppUninstallManager { get; }
 
     }
 
@@ -45,37 +45,37 @@ namespace A
     /// Values are fixed negative numbers; keep them unchanged wherever they are compared with
     /// stored or returned codes.
     /// </summary>
-    internal enum ZRJ
+    internal enum AppleBackupErrorCode
     {
-        I = 0,
-        Z = -2,
-        AB = -19,
-        BB = -20,
-        CB = -31,
-        DB = -32,
-        EB = -35,
-        FB = -36,
-        GB = -37,
+        Unknown = 0,
+        OnlyALockdownDeviceIdentifierIsSupported = -2,
+        ErrorAttachingTodevice = -19,
+        UUIDInvalid = -20,
+        PasswordError = -31,
+        NoBackupExists = -32,
+        DeviceIsLocked = -35,
+        DiskIsFull = -36,
+        FindMyiPhone = -37,
     }
 
     public delegate int HSJ(string BackupFilepath);
 
-    public enum JSJ
+    public enum BackupType
     {
-        I,
-        Z,
-        AB,
+        RandomPathBackup,
+        SpecialPathBackup,
+        ItunesPathBackup,
     }
-    public interface ISJ
+    public interface IiTunes
     {
-        AGK I(ZALRELIN.Device.SyncCompletedHandler I, string Z);
-        AGK I(ZALRELIN.Device.SyncCompletedHandler I, string Z, HSJ AB, string[] BB, object CB, bool DB = true, bool EB = true);
-        ITK Z(ZALRELIN.Device.SyncCompletedHandler I, string Z, bool AB, string[] BB, object CB);
-        AGK AB(ZALRELIN.Device.SyncCompletedHandler I, string Z, string AB);
-        int BB(ZALRELIN.Device.SyncCompletedHandler I, object Z);
-        bool CB(string I);
-        void DB();
-        string EB(JSJ I);
+        AGK ItunesBackup(ZALRELIN.Device.SyncCompletedHandler completed, string backupFolder);
+        AGK ItunesBackup(ZALRELIN.Device.SyncCompletedHandler completed, string backupFolder, HSJ backupNotice, string[] backupfiles, object userState, bool bstop = true, bool bBackupAttach = true);
+        ITK BackupAndCopyFiles(ZALRELIN.Device.SyncCompletedHandler completed, string backupFolder, bool isDeleteFiles, string[] findfiles, object userState);
+        AGK ItunesRestore(ZALRELIN.Device.SyncCompletedHandler completed, string restoreFolder, string Password);
+        int CheckEncryBeforeBackup(ZALRELIN.Device.SyncCompletedHandler completed, object userState);
+        bool IsEncryAfterBackup(string backupFolder);
+        void DeleteAllBackupFiles();
+        string GetBackupFolder(BackupType backupType);
     }
 
     internal delegate void TSJ(long size, BWF.AWF photo);
@@ -257,8 +257,8 @@ namespace A
             path = string.Empty;
             size = 0L;
             name = string.Empty;
-            fileType = ZALRELIN.Device.RubbishFileType.PUZZLE_GAME;
-            ignoreType = ZALRELIN.Device.AppIgnoreType.NONE_IGNORE;
+            fileType = ZALRELIN.Device.RubbishFileType.None;
+            ignoreType = ZALRELIN.Device.AppIgnoreType.None;
         }
     }
 
@@ -276,19 +276,19 @@ namespace A
 
         private int selectedCount;
 
-        private PTJ documentFiles;
+        private PTJ cacheList;
 
-        private PTJ cacheFiles;
+        private PTJ cookieList;
 
-        private PTJ businessDataFiles;
+        private PTJ tempList;
 
-        public long I
+        public long TotalSize
         {
             get
             {
                 // Recomputed from the three lists on every read, so whatever the setter stores is
                 // overwritten on the next get; assigning here has no lasting effect.
-                this.totalSize = this.documentFiles.TotalFileSize + this.cacheFiles.TotalFileSize + this.businessDataFiles.TotalFileSize;
+                this.totalSize = this.cacheList.TotalFileSize + this.cookieList.TotalFileSize + this.tempList.TotalFileSize;
                 return this.totalSize;
             }
             set
@@ -297,13 +297,13 @@ namespace A
             }
         }
 
-        public int Z
+        public int TotalCount
         {
             get
             {
                 // Sum of the three lists' counts, recomputed on each read; the setter value does
                 // not survive the next get.
-                this.totalCount = this.documentFiles.TotalCounts + this.cacheFiles.TotalCounts + this.businessDataFiles.TotalCounts;
+                this.totalCount = this.cacheList.TotalCounts + this.cookieList.TotalCounts + this.tempList.TotalCounts;
                 return this.totalCount;
             }
             set
@@ -316,9 +316,9 @@ namespace A
         {
             get
             {
-                // Selected size is always the sum over documents, cache and business data; for
+                // Selected size is always the sum over the cache, cookie and temp lists; for
                 // example 10 + 20 + 30 bytes reads as 60.
-                this.selectedSize = this.documentFiles.SelectedSize + this.cacheFiles.SelectedSize + this.businessDataFiles.SelectedSize;
+                this.selectedSize = this.cacheList.SelectedSize + this.cookieList.SelectedSize + this.tempList.SelectedSize;
                 return this.selectedSize;
             }
             set
@@ -333,7 +333,7 @@ namespace A
             {
                 // Like SelectedSize, derived from the three lists on each read, so the backing
                 // field only caches the last sum.
-                this.selectedCount = this.documentFiles.SelectedCount + this.cacheFiles.SelectedCount + this.businessDataFiles.SelectedCount;
+                this.selectedCount = this.cacheList.SelectedCount + this.cookieList.SelectedCount + this.tempList.SelectedCount;
                 return this.selectedCount;
             }
             set
@@ -342,57 +342,57 @@ namespace A
             }
         }
 
-        public void FB(PTJ I)
+        public void SetCacheList(PTJ list)
         {
-            this.documentFiles = I;
+            this.cacheList = list;
         }
 
-        public void GB(PTJ I)
+        public void SetCookieList(PTJ list)
         {
-            this.cacheFiles = I;
+            this.cookieList = list;
         }
 
-        public void HB(PTJ I)
+        public void SetTempList(PTJ list)
         {
-            this.businessDataFiles = I;
+            this.tempList = list;
         }
 
         /// <summary>
         /// All three lists start empty and are never null, so the summing getters can always read
         /// them.
         /// </summary>
-        public NTJ(MTJ I, XYE Z)
+        public NTJ(MTJ owner, XYE context)
         {
-            this.owner = I;
-            this.context = Z;
+            this.owner = owner;
+            this.context = context;
             this.selectedCount = 0;
             this.selectedSize = 0L;
-            this.documentFiles = new PTJ();
-            this.cacheFiles = new PTJ();
-            this.businessDataFiles = new PTJ();
+            this.cacheList = new PTJ();
+            this.cookieList = new PTJ();
+            this.tempList = new PTJ();
         }
 
-        public SPC AB
+        public SPC CacheList
         {
             get
             {
-                return this.documentFiles;
+                return this.cacheList;
             }
         }
 
-        public SPC BB
+        public SPC CookieList
         {
             get
             {
-                return this.cacheFiles;
+                return this.cookieList;
             }
         }
 
-        public SPC CB
+        public SPC TempList
         {
             get
             {
-                return this.businessDataFiles;
+                return this.tempList;
             }
         }
 
@@ -401,35 +401,35 @@ namespace A
         /// items changed state and their total size. Any other rubbish kind leaves every list
         /// untouched and returns zero.
         /// </summary>
-        public OTJ FB(ZALRELIN.Device.AppRubbishType I, ZALRELIN.Device.AppIgnoreType Z)
+        public IgnoreChange SetListIgnoreType(ZALRELIN.Device.AppRubbishType type, ZALRELIN.Device.AppIgnoreType ignoreType)
         {
-            OTJ result = new OTJ();
-            switch (I)
+            IgnoreChange result = new IgnoreChange();
+            switch (type)
             {
-                case ZALRELIN.Device.AppRubbishType.SpaceCleanUp_DOCUMENTS:
-                    this.documentFiles.Z = Z;
-                    result = this.ApplyIgnoreType(this.documentFiles, Z);
+                case ZALRELIN.Device.AppRubbishType.Cache:
+                    this.cacheList.Z = ignoreType;
+                    result = this.ApplyIgnoreType(this.cacheList, ignoreType);
                     break;
-                case ZALRELIN.Device.AppRubbishType.SpaceCleanUp_CACHE:
-                    this.cacheFiles.Z = Z;
-                    result = this.ApplyIgnoreType(this.cacheFiles, Z);
+                case ZALRELIN.Device.AppRubbishType.Cookie:
+                    this.cookieList.Z = ignoreType;
+                    result = this.ApplyIgnoreType(this.cookieList, ignoreType);
                     break;
-                case ZALRELIN.Device.AppRubbishType.SpaceCleanUp_BUSINESS_DATA:
-                    this.businessDataFiles.Z = Z;
-                    result = this.ApplyIgnoreType(this.businessDataFiles, Z);
+                case ZALRELIN.Device.AppRubbishType.Temp:
+                    this.tempList.Z = ignoreType;
+                    result = this.ApplyIgnoreType(this.tempList, ignoreType);
                     break;
                 // All three lists are updated and their results summed; for example 2 files of 5
-                // bytes plus 1 file of 7 bytes gives fd 3 and I 17.
-                case ZALRELIN.Device.AppRubbishType.ALL_APP_RUBBISH:
+                // bytes plus 1 file of 7 bytes gives Count 3 and Size 17.
+                case ZALRELIN.Device.AppRubbishType.Total:
                     {
-                        this.cacheFiles.Z = Z;
-                        this.documentFiles.Z = Z;
-                        this.businessDataFiles.Z = Z;
-                        OTJ documentResult = this.ApplyIgnoreType(this.documentFiles, Z);
-                        OTJ cacheResult = this.ApplyIgnoreType(this.cacheFiles, Z);
-                        OTJ businessDataResult = this.ApplyIgnoreType(this.businessDataFiles, Z);
-                        result.I = documentResult.I + cacheResult.I + businessDataResult.I;
-                        result.fd = documentResult.fd + cacheResult.fd + businessDataResult.fd;
+                        this.cookieList.Z = ignoreType;
+                        this.cacheList.Z = ignoreType;
+                        this.tempList.Z = ignoreType;
+                        IgnoreChange cacheResult = this.ApplyIgnoreType(this.cacheList, ignoreType);
+                        IgnoreChange cookieResult = this.ApplyIgnoreType(this.cookieList, ignoreType);
+                        IgnoreChange tempResult = this.ApplyIgnoreType(this.tempList, ignoreType);
+                        result.Size = cacheResult.Size + cookieResult.Size + tempResult.Size;
+                        result.Count = cacheResult.Count + cookieResult.Count + tempResult.Count;
                         break;
                     }
             }
@@ -458,48 +458,48 @@ namespace A
         /// Reapplies an ignore type to every item in one list and adjusts that list's selection
         /// totals by the items that change. An empty list is left as is and yields a zero result.
         /// </summary>
-        private OTJ ApplyIgnoreType(PTJ I, ZALRELIN.Device.AppIgnoreType Z)
+        private IgnoreChange ApplyIgnoreType(PTJ list, ZALRELIN.Device.AppIgnoreType ignoreType)
         {
-            OTJ result = new OTJ();
-            if (I.Count > 0)
+            IgnoreChange result = new IgnoreChange();
+            if (list.Count > 0)
             {
-                foreach (TPC current in I)
+                foreach (TPC current in list)
                 {
                     // Every item in these lists is assumed to be a QTJ; any other TPC makes the
                     // cast throw.
                     QTJ file = IVJ.I(current);
-                    // Items already at the requested type, and items marked IGNORE_KEY_ONLY, are
+                    // Items already at the requested type, and items marked System, are
                     // neither counted nor re-totalled.
-                    if (file.CB != Z && file.CB != ZALRELIN.Device.AppIgnoreType.IGNORE_KEY_ONLY)
+                    if (file.CB != ignoreType && file.CB != ZALRELIN.Device.AppIgnoreType.System)
                     {
-                        if (Z != ZALRELIN.Device.AppIgnoreType.IGNORE_ALL)
+                        if (ignoreType != ZALRELIN.Device.AppIgnoreType.User)
                         {
-                            I.SelectedSize += file.Z;
-                            I.SelectedCount += 1;
+                            list.SelectedSize += file.Z;
+                            list.SelectedCount += 1;
                         }
                         else
                         {
                             // The clamps below hold the totals at zero.
-                            I.SelectedSize -= file.Z;
-                            I.SelectedCount -= 1;
-                            if (I.SelectedSize < 0L)
+                            list.SelectedSize -= file.Z;
+                            list.SelectedCount -= 1;
+                            if (list.SelectedSize < 0L)
                             {
-                                I.SelectedSize = 0L;
+                                list.SelectedSize = 0L;
                             }
 
-                            if (I.SelectedCount < 0)
+                            if (list.SelectedCount < 0)
                             {
-                                I.SelectedCount = 0;
+                                list.SelectedCount = 0;
                             }
                         }
 
-                        result.fd++;
-                        result.I += file.Z;
+                        result.Count++;
+                        result.Size += file.Z;
                     }
-                    // An IGNORE_KEY_ONLY mark stays whatever the new type is.
-                    if (file.CB != ZALRELIN.Device.AppIgnoreType.IGNORE_KEY_ONLY)
+                    // A System mark stays whatever the new type is.
+                    if (file.CB != ZALRELIN.Device.AppIgnoreType.System)
                     {
-                        file.CB = Z;
+                        file.CB = ignoreType;
                     }
                 }
             }
