@@ -36,8 +36,8 @@ namespace ZALRELIN.Device.IOS
             string TempDir = Path.Combine(PhotoLibraryPath, "MG_Compress\\PhotoData");
             DateTime dt = DateTime.Now;
             // The date has no zero padding, in year-month-day order.
-            string str = string.Format("{0}-{1}-{2}", dt.Year, dt.Month, dt.Day);
-            DBDirPath = Path.Combine(TempDir, str);
+            string dateFolder = string.Format("{0}-{1}-{2}", dt.Year, dt.Month, dt.Day);
+            DBDirPath = Path.Combine(TempDir, dateFolder);
             DBDirPath = Path.Combine(DBDirPath,dev.UDID);
             if(!Directory.Exists(DBDirPath))
             {
@@ -57,10 +57,8 @@ namespace ZALRELIN.Device.IOS
             BeforeTotalSize = 0;
             CompressTotalSize = 0;
             CompressPhotoslist = new List<PhotoRecord>();
-            CompressPhotoslist.Clear();
 
             AllPhotoslist = new List<PhotoRecord>();
-            AllPhotoslist.Clear();
         }
 
         /// <summary>
@@ -284,9 +282,7 @@ namespace ZALRELIN.Device.IOS
 
                         // IsNeedCompress reads from the stream, so the stream is consumed from
                         // this point. Only its Length is used afterwards.
-                        bool bfilesing = IsNeedCompress(fs);
-
-                        if (bfilesing)
+                        if (IsNeedCompress(fs))
                         {
                             if (NeedCompress != null)
                             {
@@ -370,9 +366,7 @@ namespace ZALRELIN.Device.IOS
                     // The MemoryStream is left open because GDI+ needs the source stream for as
                     // long as the returned Image is alive.
                     MemoryStream ms = new MemoryStream(newByte);
-                    Image img = Image.FromStream(ms);
-
-                    return img;
+                    return Image.FromStream(ms);
                 }
             }
             catch(Exception e)
@@ -513,7 +507,6 @@ namespace ZALRELIN.Device.IOS
         private byte[] CompressEveryImage(Stream fs)
         {
             List<byte> newImage = new List<byte>();
-            newImage.Clear();
 
             try
             {
@@ -577,7 +570,6 @@ namespace ZALRELIN.Device.IOS
         private byte[] CompressEveryImage(string filepath)
         {
             List<byte> newImage = new List<byte>();
-            newImage.Clear();
 
             try
             {
@@ -643,7 +635,6 @@ namespace ZALRELIN.Device.IOS
         private byte[] GetImageHeadlist(string filepath)
         {
             List<Byte> EXIF2BytsList = new List<byte>();
-            EXIF2BytsList.Clear();
 
             FileStream fs = new FileStream(filepath, FileMode.Open);
             try
@@ -689,7 +680,6 @@ namespace ZALRELIN.Device.IOS
         private byte[] GetImageHeadlist(Stream input)
         {
             List<Byte> EXIF2BytsList = new List<byte>();
-            EXIF2BytsList.Clear();
 
             if (input != null)
             {
@@ -777,8 +767,7 @@ namespace ZALRELIN.Device.IOS
                 }
 
                 //备份并更新idle文件
-                bool bIsok = false;
-                bIsok = AFCFileServiceRubbishHelper.ExportFileToPC(FileSystem, sqlfile, savepath);
+                bool bIsok = AFCFileServiceRubbishHelper.ExportFileToPC(FileSystem, sqlfile, savepath);
 
                 if (bIsok)
                 {
@@ -861,7 +850,6 @@ namespace ZALRELIN.Device.IOS
             {
                 using (Image loFrom = Image.FromFile(filepath))
                 {
-                    ImageCodecInfo[] CodecInfo = ImageCodecInfo.GetImageEncoders();
                     // The encoder matches the source format, so a JPEG is written back as JPEG.
                     // For a format with no encoder, ici is null and the save fails, giving null.
                     ImageCodecInfo ici = GetEncoder(loFrom.RawFormat);
@@ -909,7 +897,6 @@ namespace ZALRELIN.Device.IOS
             {
                 using (Image loFrom = Image.FromStream(filestream))
                 {
-                    ImageCodecInfo[] CodecInfo = ImageCodecInfo.GetImageEncoders();
                     ImageCodecInfo ici = GetEncoder(loFrom.RawFormat);
                     System.Drawing.Imaging.Encoder ec = System.Drawing.Imaging.Encoder.Quality;
                     EncoderParameters ep = new EncoderParameters(1);
