@@ -15,11 +15,11 @@ namespace A
         /// Estimate ratio of reclaimable space: selected bytes times 0.79. For example, 10 MB of
         /// selected files gives an estimate of 7.9 MB.
         /// </summary>
-        const double DBL_DIVISION = 0.79;
+        const double Rate = 0.79;
         /// <summary>
         /// JPEG quality passed to the encoder, on the 0–100 scale.
         /// </summary>
-        const long LNG_JPEG_HEADER_DIVIDE = 55;
+        const long JpegQuality = 55;
 
 
         private JVL pMediaInfo;
@@ -64,7 +64,7 @@ namespace A
 
             if (!System.IO.Directory.Exists(_TmpFilePath))
             {
-                System.IO.DirectoryInfo dir = System.IO.Directory.CreateDirectory(this._TmpFilePath);
+                System.IO.Directory.CreateDirectory(this._TmpFilePath);
             }
 
             _TmpPhotoPath = System.IO.Path.Combine(_TmpFilePath, @"photo");
@@ -103,7 +103,7 @@ namespace A
 
                 if (!System.IO.Directory.Exists(this._szMyTempPath))
                 {
-                    System.IO.DirectoryInfo dir = System.IO.Directory.CreateDirectory(this._szMyTempPath);
+                    System.IO.Directory.CreateDirectory(this._szMyTempPath);
                 }
             }
             catch (Exception e)
@@ -143,7 +143,7 @@ namespace A
             {
                 if ((!string.IsNullOrEmpty(this._szMyTempPath)) && (!System.IO.Directory.Exists(this._szMyTempPath)))
                 {
-                    System.IO.DirectoryInfo dir = System.IO.Directory.CreateDirectory(this._szMyTempPath);
+                    System.IO.Directory.CreateDirectory(this._szMyTempPath);
                 }
 
                 vRet = this.GetMediaInfoPath();
@@ -312,7 +312,7 @@ namespace A
 
                 }
 
-                this._lMediaSize = (long)(this._lSelectedFileSize * DBL_DIVISION);
+                this._lMediaSize = (long)(this._lSelectedFileSize * Rate);
             }
             catch (Exception e)
             {
@@ -530,7 +530,7 @@ namespace A
                 // Reading the header resets the stream position to 0, which the decoder below
                 // relies on.
                 byte[] byHeader = this.GetJPGHeader(pStream);
-                byte[] byImage = this.GetSmallJPGStream(pStream, LNG_JPEG_HEADER_DIVIDE);
+                byte[] byImage = this.GetSmallJPGStream(pStream, JpegQuality);
                 if (byImage != null && (int)QKX.I(byImage) > 0)
                 {
                     try
@@ -825,7 +825,7 @@ namespace A
 
                     if (!Directory.Exists(szDir))
                     {
-                        DirectoryInfo dir = Directory.CreateDirectory(szDir);
+                        Directory.CreateDirectory(szDir);
                     }
                 }
                 catch (Exception ex)

@@ -12,7 +12,7 @@ namespace A {
         /// Fraction of the summed size of selected photos reported as the expected saving before
         /// any recompression runs; 10 MB of candidates reports 7.9 MB.
         /// </summary>
-        const double FileOverBufferPercent = 0.79;
+        const double Rate = 0.79;
         /// <summary>
         /// Encoder quality passed to the JPEG encoder, on its 0 to 100 scale.
         /// </summary>
@@ -279,7 +279,7 @@ namespace A {
                 }
 
                 // 예상 절감 용량.
-                savedSize = (long)(VirtualSize * FileOverBufferPercent);
+                savedSize = (long)(VirtualSize * Rate);
             } catch (Exception ex) {
                 VPK.I(AUJ.I(WTJ.I(15508), ex.Message), UPK.Info);
                 ids.Clear();

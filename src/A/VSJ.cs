@@ -4,10 +4,10 @@ using System.Diagnostics;
 
 namespace A {
     class VSJ : HTJ {
-        KSJ service;
+        IOSImageCompressManger service;
         KPC completed;
 
-        public VSJ(KSJ service, KPC completed, object state)
+        public VSJ(IOSImageCompressManger service, KPC completed, object state)
             : base(null, state) {
             this.service = service;
             this.completed = completed;
@@ -27,7 +27,7 @@ namespace A {
                 while (count == 0) {
                     Trace.WriteLine(AUJ.I(WTJ.I(16558), threshold.ToString()));
 
-                    count = service.am.gh();
+                    count = service.compressEx.gh();
                     if (count == 0) {
                         System.Threading.Thread.Sleep(400);
 
@@ -61,7 +61,7 @@ namespace A {
         /// Sets the cancel flag before the base cancel runs.
         /// </summary>
         public override void AB() {
-            service.am.I();
+            service.compressEx.I();
 
             base.AB();
         }

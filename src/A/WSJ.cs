@@ -7,9 +7,9 @@ namespace A {
     class WSJ : HTJ {
         HPC itemFound;
         IPC itemProgress;
-        KSJ service;
+        IOSImageCompressManger service;
 
-        public WSJ(KSJ service, HPC itemFound, IPC itemProgress, ZALRELIN.Device.SyncCompletedHandler completed, object state)
+        public WSJ(IOSImageCompressManger service, HPC itemFound, IPC itemProgress, ZALRELIN.Device.SyncCompletedHandler completed, object state)
             : base(completed, state) {
             this.service = service;
             this.itemFound = itemFound;
@@ -25,7 +25,7 @@ namespace A {
                 Trace.WriteLine(WTJ.I(16652));
 
                 // 대상 리스트를 가져온다.
-                List<BWF.AWF> arrQryFile = service.am.I(new USJ(OnItemFound), new TSJ(OnItemProgress), this);
+                List<BWF.AWF> arrQryFile = service.compressEx.I(new USJ(OnItemFound), new TSJ(OnItemProgress), this);
 
                 Trace.WriteLine(WTJ.I(16711));
                 // Cleared even when the scan returned nothing, so the list never holds stale
@@ -83,7 +83,7 @@ namespace A {
         /// Sets the cancel flag so the scan loop stops at its next item.
         /// </summary>
         public override void AB() {
-            service.am.I();
+            service.compressEx.I();
 
             base.AB();
         }

@@ -6,11 +6,11 @@ using System.Diagnostics;
 namespace A {
     class XSJ : HTJ {
         IPC itemProgress;
-        KSJ service;
+        IOSImageCompressManger service;
         IList<MDI> items;
         string backupPath;
 
-        public XSJ(KSJ service, IList<MDI> items, string backupPath, IPC itemProgress, ZALRELIN.Device.SyncCompletedHandler completed, object state)
+        public XSJ(IOSImageCompressManger service, IList<MDI> items, string backupPath, IPC itemProgress, ZALRELIN.Device.SyncCompletedHandler completed, object state)
             : base(completed, state) {
             this.service = service;
             this.itemProgress = itemProgress;
@@ -27,7 +27,7 @@ namespace A {
                 Trace.WriteLine(WTJ.I(16939));
 
                 // 백업경로 생성을 먼저 시도한다.
-                bool bInitBackupPath = service.am.I(backupPath);
+                bool bInitBackupPath = service.compressEx.I(backupPath);
                 if (!bInitBackupPath) {
                     throw new System.IO.IOException(backupPath);
                 }
@@ -39,7 +39,7 @@ namespace A {
                     arrDesplay.Add(model.NHB);
                 }
 
-                service.am.I(arrDesplay, new TSJ(OnItemProgress), this);
+                service.compressEx.I(arrDesplay, new TSJ(OnItemProgress), this);
 
                 Trace.WriteLine(WTJ.I(16990));
             } catch (Exception ex) {
@@ -73,7 +73,7 @@ namespace A {
         }
 
         public override void AB() {
-            service.am.I();
+            service.compressEx.I();
 
             base.AB();
         }

@@ -6,11 +6,11 @@ using System.Drawing;
 
 namespace A {
     class YSJ : HTJ {
-        KSJ service;
+        IOSImageCompressManger service;
         MDI item;
         JPC previewLoaded;
 
-        public YSJ(KSJ service, MDI item, JPC previewLoaded)
+        public YSJ(IOSImageCompressManger service, MDI item, JPC previewLoaded)
             : base(null, RUJ.I) {
             this.service = service;
             this.item = item;
@@ -28,7 +28,7 @@ namespace A {
 
                 if (item != null) {
                     BWF.AWF model = ((GTB<BWF.AWF>)RVJ.I(item)).NHB;
-                    preview = service.am.I(model, out size);
+                    preview = service.compressEx.I(model, out size);
                 }
 
                 if (previewLoaded != null) {
