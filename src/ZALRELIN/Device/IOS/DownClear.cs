@@ -25,7 +25,6 @@ namespace ZALRELIN.Device.IOS
         {
             iphonedev = dev;
             Downrubbishlist = new RubbishFileList();
-            Downrubbishlist.Clear();
             bCancel = false;
 
             string tmpDir = BackupAndRestore.GetCleanDir() + "\\" + iphonedev.UDID + "\\Down";

@@ -257,7 +257,7 @@ namespace ZALRELIN.Device.IOS
                     }
                     if (bBackupAttach && name.ToLower() == smsDb)
                     {
-                        SmsAttack attachments = new SmsAttack();
+                        SmsAttachment attachments = new SmsAttachment();
                         foreach (string attachment in attachments.GetAllAttchment(device.Info.ProductVersion.Major, found[0]))
                         {
                             if (!pendingFiles.Contains(attachment))

@@ -23,7 +23,6 @@ namespace ZALRELIN.Device.IOS
             this.bCancel = false;
             this.iphonedev = dev;
             this.Logrubbishlist = new RubbishFileList();
-            this.Logrubbishlist.Clear();
         }
 
         public bool SetCancel()

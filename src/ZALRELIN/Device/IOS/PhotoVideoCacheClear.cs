@@ -39,11 +39,9 @@ namespace ZALRELIN.Device.IOS
             filesys = this.iphonedev.FileService;
             AFCFileServiceRubbishHelper.SetStopWriteFile(this.filesys ,false); 
             RubbishFileList rubbishlist = new RubbishFileList();
-            rubbishlist.Clear();
             try
             {
                 progress.OnSEProgress(30);
-                rubbishlist.Clear();
                 // Every file under the cache folder is rubbish; no database check is made.
                 rubbishlist = AFCFileServiceRubbishHelper.GetRubbishFiles(filesys, Cachepath, RubbishFileType.iPhotoVideoCache, OnRubbishFile, showChange,string.Empty );
                 progress.OnSEProgress(100);

@@ -42,7 +42,6 @@ namespace ZALRELIN.Device.IOS
         {
             this.device = dev;
             this.iTunesSynclist = new RubbishFileList();
-            this.iTunesSynclist.Clear();
             this.bCancel = false;
 
             // Each device gets its own scratch folder under the clean directory, keyed by UDID, so
@@ -81,7 +80,6 @@ namespace ZALRELIN.Device.IOS
         private List<RubbishFileInfo> GetSQLFiles(string dbPath, string sqltext, CleaningItemChangedHandler showChange)
         {
             List<RubbishFileInfo> filelist = new List<RubbishFileInfo>();
-            filelist.Clear();
             try
             {
                 if (File.Exists(dbPath))
@@ -244,7 +242,6 @@ namespace ZALRELIN.Device.IOS
                 pathlists.AddRange(iphonePSFiles);
 
                 List<string> oExtensNames = new List<string>();
-                oExtensNames.Clear();
                 string afc_VPath = "/PhotoData";
 
                 #region  Show

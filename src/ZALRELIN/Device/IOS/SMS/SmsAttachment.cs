@@ -14,9 +14,9 @@ namespace ZALRELIN.Device.IOS.SMS
     /// <summary>
     /// Lists attachment backup file names from a copy of a messages SQLite database.
     /// </summary>
-    class SmsAttack
+    class SmsAttachment
     {
-        public SmsAttack()
+        public SmsAttachment()
         {
 
         }
@@ -27,7 +27,6 @@ namespace ZALRELIN.Device.IOS.SMS
         public List<string> GetAllAttchment(int verMajor,string DbTmpPath)
         { 
              List<String> Vlist = new List<String>();
-             Vlist.Clear();            
              // The query runs on a "_tmp" copy rather than on the given file itself.
              string targetPath = DbTmpPath + "_tmp";
              if (!System.IO.File.Exists(DbTmpPath))
@@ -125,20 +124,17 @@ namespace ZALRELIN.Device.IOS.SMS
         private string GetAttchmentNeedPath(string strpath)
         {
             string tempres =string.Empty;
-            int indeimt = strpath.IndexOf("Library");
-            if (indeimt >= 0)
+            int index = strpath.IndexOf("Library");
+            if (index >= 0)
             {
-                 tempres = strpath.Substring(indeimt );
+                 tempres = strpath.Substring(index);
                  
             }
             return tempres;
         }
         private string GetBackupAttchmentName(string devpath)
         {
-            string filename = string.Empty;
-
-            filename = BackupAndRestore.GetBackupFileName("MediaDomain", devpath);
-            return filename;
+            return BackupAndRestore.GetBackupFileName("MediaDomain", devpath);
         }
     }
 }
