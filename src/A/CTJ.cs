@@ -24,7 +24,6 @@ namespace A {
         public CTJ(XYE device) {
             this.device = device;
             rubbishFiles = new PTJ();
-            rubbishFiles.Clear();
             cancelled = false;
             // The working folder is built per device from device.I, so scans of different devices
             // never share copies of their databases.
@@ -58,7 +57,6 @@ namespace A {
         /// </summary>
         private List<QTJ> ReadRecordFiles(string databasePath, string query, OPC onScanning) {
             List<QTJ> files = new List<QTJ>();
-            files.Clear();
             try {
                 if (File.Exists(databasePath)) {
                     using (DataTable records = CTJ.I(databasePath, query)) {
@@ -205,7 +203,6 @@ namespace A {
                 progress.QD(20);
                 candidateFiles.AddRange(fourthFiles);
                 List<string> fifthPatterns = new List<string>();
-                fifthPatterns.Clear();
                 string fifthFolder = WTJ.I(20879);
                 folderItem = new QTJ();
                 folderItem.I = Path.GetFileName(fifthFolder);

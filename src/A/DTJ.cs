@@ -17,7 +17,6 @@ namespace A {
             this.cancelled = false;
             this.device = device;
             this.rubbishFiles = new PTJ();
-            this.rubbishFiles.Clear();
         }
 
         public bool I() {

@@ -28,7 +28,6 @@ namespace A {
 			this.fileSystem = this.device.I;
 			ASJ.I(this.fileSystem, false);
 			PTJ result = new PTJ();
-			result.Clear();
 			try {
 				progress.QD(30);
 				result.Clear();

@@ -27,25 +27,25 @@ namespace A
         /// </summary>
         NPC _rubbishFilesCleaner;
         /// <summary>
-        /// 照片垃圾文件控制类
-        /// </summary>
-        LSJ _photoRubbishFilesController;
-        /// <summary>
-        /// 音乐垃圾文件控制类
-        /// </summary>
-        RSJ _soundRubbishFilesController;
-        /// <summary>
-        /// 邮件垃圾文件控制类
-        /// </summary>
-        CTJ _mailRubbishFilesController;
-        /// <summary>
-        /// 短信垃圾文件控制类
-        /// </summary>
-        DTJ _smsRubbishFilesController;
-        /// <summary>
         /// 应用垃圾文件控制类
         /// </summary>
-        ETJ _appRubbishFilesController;
+        LSJ _appEx;
+        /// <summary>
+        /// 下载临时文件控制类
+        /// </summary>
+        RSJ _downloadCacheEx;
+        /// <summary>
+        /// iTunes同步文件控制类
+        /// </summary>
+        CTJ _syncEx;
+        /// <summary>
+        /// 日志文件控制类
+        /// </summary>
+        DTJ _logFileEx;
+        /// <summary>
+        /// 照片视频缓存控制类
+        /// </summary>
+        ETJ _photoVideoEx;
         /// <summary>
         /// 扫描未完成标识
         /// </summary>
@@ -194,13 +194,13 @@ namespace A
             // entries in place so they can be retried.
             switch (_fileType)
             {
-                case RubbishFileType.RubbishImageFile:
-                    _photoRubbishFilesController = new LSJ(_device);
+                case RubbishFileType.AppRubbish:
+                    _appEx = new LSJ(_device);
                     Trace.WriteLine("清理或者恢复应该垃圾文件，生成图片垃圾文件控制类");
-                    if (_photoRubbishFilesController.I(_caches.RubbishImageFiles, this, _rubbishFilesCleaner, _functionType))
+                    if (_appEx.I(_caches.appList, this, _rubbishFilesCleaner, _functionType))
                     {
                         flag = true;
-                        _caches.RubbishImageFiles.Clear();
+                        _caches.appList.Clear();
                     }
                     else
                     {
@@ -208,20 +208,20 @@ namespace A
                     }
                     Trace.WriteLine("清理或者恢复应该垃圾文件，结束图片垃圾文件控制类");
                     break;
-                case RubbishFileType.RubbishSoundFile:
-                    _soundRubbishFilesController = new RSJ(_device);
+                case RubbishFileType.DownloadTemp:
+                    _downloadCacheEx = new RSJ(_device);
                     Trace.WriteLine("清理或者恢复应该垃圾文件，生成音乐垃圾文件控制类");
-                    flag = _soundRubbishFilesController.I(_caches.RubbishSoundFiles, this, _rubbishFilesCleaner, _functionType);
+                    flag = _downloadCacheEx.I(_caches.downloadTempList, this, _rubbishFilesCleaner, _functionType);
                     Trace.WriteLine("清理或者恢复应该垃圾文件，结束音乐垃圾文件控制类");
-                    if (flag) { _caches.RubbishSoundFiles.Clear(); }
+                    if (flag) { _caches.downloadTempList.Clear(); }
                     break;
-                case RubbishFileType.RubbishMail:
-                    _mailRubbishFilesController = new CTJ(_device);
+                case RubbishFileType.ITunesSync:
+                    _syncEx = new CTJ(_device);
                     Trace.WriteLine("清理或者恢复应该垃圾文件，生成邮件垃圾文件控制类");
-                    if (_mailRubbishFilesController.I(_caches.RubbishMailFiles, this, _rubbishFilesCleaner, _functionType))
+                    if (_syncEx.I(_caches.iTunesSyncList, this, _rubbishFilesCleaner, _functionType))
                     {
                         flag = true;
-                        _caches.RubbishMailFiles.Clear();
+                        _caches.iTunesSyncList.Clear();
                     }
                     else
                     {
@@ -229,13 +229,13 @@ namespace A
                     }
                     Trace.WriteLine("清理或者恢复应该垃圾文件，结束邮件垃圾文件控制类");
                     break;
-                case RubbishFileType.RubbishSms:
-                    _smsRubbishFilesController = new DTJ(_device);
+                case RubbishFileType.LogFile:
+                    _logFileEx = new DTJ(_device);
                     Trace.WriteLine("清理或者恢复应该垃圾文件，生成短信垃圾文件控制类");
-                    if (_smsRubbishFilesController.I(_caches.RubbishSmsFiles, this, _rubbishFilesCleaner, _functionType))
+                    if (_logFileEx.I(_caches.logFileList, this, _rubbishFilesCleaner, _functionType))
                     {
                         flag = true;
-                        _caches.RubbishSmsFiles.Clear();
+                        _caches.logFileList.Clear();
                     }
                     else
                     {
@@ -243,13 +243,13 @@ namespace A
                     }
                     Trace.WriteLine("清理或者恢复应该垃圾文件，结束短信垃圾文件控制类");
                     break;
-                case RubbishFileType.RubbishApplication:
-                    _appRubbishFilesController = new ETJ(_device);
+                case RubbishFileType.PhotoVideo:
+                    _photoVideoEx = new ETJ(_device);
                     Trace.WriteLine("清理或者恢复应该垃圾文件，生成应用垃圾文件控制类");
-                    if (_appRubbishFilesController.I(_caches.RubbishAppFiles, this, _rubbishFilesCleaner, _functionType))
+                    if (_photoVideoEx.I(_caches.photoVideoList, this, _rubbishFilesCleaner, _functionType))
                     {
                         flag = true;
-                        _caches.RubbishAppFiles.Clear();
+                        _caches.photoVideoList.Clear();
                     }
                     else
                     {
@@ -273,39 +273,39 @@ namespace A
             // therefore goes stale.
             switch (_fileType)
             {
-                case RubbishFileType.RubbishImageFile:
-                    _caches.RubbishImageFiles.Clear();
-                    _photoRubbishFilesController = new LSJ(_device);
+                case RubbishFileType.AppRubbish:
+                    _caches.appList.Clear();
+                    _appEx = new LSJ(_device);
                     Trace.WriteLine("清理或者恢复之前进行扫描，生成图片垃圾文件控制类");
-                    _caches.RubbishImageFiles = _photoRubbishFilesController.I(this, _rubbishFilesCleaner, _functionType);
+                    _caches.appList = _appEx.I(this, _rubbishFilesCleaner, _functionType);
                     Trace.WriteLine("清理或者恢复之前进行扫描，结束图片垃圾文件控制类");
                     break;
-                case RubbishFileType.RubbishSoundFile:
-                    _caches.RubbishSoundFiles.Clear();
-                    _soundRubbishFilesController = new RSJ(_device);
+                case RubbishFileType.DownloadTemp:
+                    _caches.downloadTempList.Clear();
+                    _downloadCacheEx = new RSJ(_device);
                     Trace.WriteLine("清理或者恢复之前进行扫描，生成音乐垃圾文件控制类");
-                    _caches.RubbishSoundFiles = _soundRubbishFilesController.I(this, _rubbishFilesCleaner, _functionType);
+                    _caches.downloadTempList = _downloadCacheEx.I(this, _rubbishFilesCleaner, _functionType);
                     Trace.WriteLine("清理或者恢复之前进行扫描，结束音乐垃圾文件控制类");
                     break;
-                case RubbishFileType.RubbishMail:
-                    _caches.RubbishMailFiles.Clear();
-                    _mailRubbishFilesController = new CTJ(_device);
+                case RubbishFileType.ITunesSync:
+                    _caches.iTunesSyncList.Clear();
+                    _syncEx = new CTJ(_device);
                     Trace.WriteLine("清理或者恢复之前进行扫描，生成邮件垃圾文件控制类");
-                    _caches.RubbishMailFiles = _mailRubbishFilesController.I(this, _rubbishFilesCleaner, _functionType);
+                    _caches.iTunesSyncList = _syncEx.I(this, _rubbishFilesCleaner, _functionType);
                     Trace.WriteLine("清理或者恢复之前进行扫描，结束邮件垃圾文件控制类");
                     break;
-                case RubbishFileType.RubbishSms:
-                    _caches.RubbishSmsFiles.Clear();
-                    _smsRubbishFilesController = new DTJ(_device);
+                case RubbishFileType.LogFile:
+                    _caches.logFileList.Clear();
+                    _logFileEx = new DTJ(_device);
                     Trace.WriteLine("清理或者恢复之前进行扫描，生成短信垃圾文件控制类");
-                    _caches.RubbishSmsFiles = _smsRubbishFilesController.I(this, _rubbishFilesCleaner, _functionType);
+                    _caches.logFileList = _logFileEx.I(this, _rubbishFilesCleaner, _functionType);
                     Trace.WriteLine("清理或者恢复之前进行扫描，结束短信垃圾文件控制类");
                     break;
-                case RubbishFileType.RubbishApplication:
-                    _caches.RubbishAppFiles.Clear();
-                    _appRubbishFilesController = new ETJ(_device);
+                case RubbishFileType.PhotoVideo:
+                    _caches.photoVideoList.Clear();
+                    _photoVideoEx = new ETJ(_device);
                     Trace.WriteLine("清理或者恢复之前进行扫描，生成应用垃圾文件控制类");
-                    _caches.RubbishAppFiles = _appRubbishFilesController.I(this, _rubbishFilesCleaner, _functionType);
+                    _caches.photoVideoList = _photoVideoEx.I(this, _rubbishFilesCleaner, _functionType);
                     Trace.WriteLine("清理或者恢复之前进行扫描，结束应用垃圾文件控制类");
                     break;
                 default:
@@ -325,31 +325,31 @@ namespace A
             _flagScanUnCompleted = true;
             switch (_fileType)
             {
-                case RubbishFileType.RubbishImageFile:
+                case RubbishFileType.AppRubbish:
                     Trace.WriteLine("启动垃圾图片" + (_flagClean ? "清理" : "恢复") + "的扫描线程");
                     // If the controller field is still null after the wait, there is nothing to stop.
-                    JudgeSleep(ref _photoRubbishFilesController);
-                    bool isComlete = _photoRubbishFilesController?.I() ?? false;
+                    JudgeSleep(ref _appEx);
+                    _appEx?.I();
                     break;
-                case RubbishFileType.RubbishSoundFile:
+                case RubbishFileType.DownloadTemp:
                     Trace.WriteLine("启动垃圾音乐" + (_flagClean ? "清理" : "恢复") + "的扫描线程");
-                    JudgeSleep(ref _soundRubbishFilesController);
-                    bool isColplte = _soundRubbishFilesController?.I() ?? false;
+                    JudgeSleep(ref _downloadCacheEx);
+                    _downloadCacheEx?.I();
                     break;
-                case RubbishFileType.RubbishMail:
+                case RubbishFileType.ITunesSync:
                     Trace.WriteLine("启动垃圾邮件" + (_flagClean ? "清理" : "恢复") + "的扫描线程");
-                    JudgeSleep(ref _mailRubbishFilesController);
-                    _mailRubbishFilesController?.I();
+                    JudgeSleep(ref _syncEx);
+                    _syncEx?.I();
                     break;
-                case RubbishFileType.RubbishSms:
+                case RubbishFileType.LogFile:
                     Trace.WriteLine("启动垃圾短信" + (_flagClean ? "清理" : "恢复") + "的扫描线程");
-                    JudgeSleep(ref _smsRubbishFilesController);
-                    _smsRubbishFilesController?.I();
+                    JudgeSleep(ref _logFileEx);
+                    _logFileEx?.I();
                     break;
-                case RubbishFileType.RubbishApplication:
+                case RubbishFileType.PhotoVideo:
                     Trace.WriteLine("启动垃圾应用" + (_flagClean ? "清理" : "恢复") + "的扫描线程");
-                    JudgeSleep(ref _appRubbishFilesController);
-                    bool flag = _appRubbishFilesController?.I() ?? false;
+                    JudgeSleep(ref _photoVideoEx);
+                    _photoVideoEx?.I();
                     break;
                 default:
                     throw (new ArgumentException("SpaceCleanUp.FtjThreadScan.ThreadCleanFunc " + "Invalid argument deviceIndex:" + _fileType));

@@ -6,7 +6,7 @@ namespace A
 {
     /// <summary>
     /// 清理和恢复的缓存类
-    /// 负责Address、Sms、Mail、Media、Applications缓存
+    /// 负责应用垃圾、下载临时文件、iTunes电台和同步文件、日志、照片视频缓存
     /// </summary>
     internal class LTJ : PPC, IDisposable
     {
@@ -16,16 +16,16 @@ namespace A
         NYF _device;
 
         ///手机文件保存
-        internal MTJ RubbishImageFiles;
-        internal PTJ RubbishSoundFiles;
-        internal PTJ RubbishMailFiles;
-        internal PTJ RubbishSmsFiles;
-        internal PTJ RubbishAppFiles;
+        internal MTJ appList;
+        internal PTJ downloadTempList;
+        internal PTJ iTunesSyncList;
+        internal PTJ logFileList;
+        internal PTJ photoVideoList;
         /// <summary>
-        /// Address entries are cached and cleared by Dispose, but FTJ has no branch that scans,
+        /// iTunes radio entries are cached and cleared by Dispose, but FTJ has no branch that scans,
         /// cleans or restores them.
         /// </summary>
-        internal PTJ RubbishAddressFiles;
+        internal PTJ iTunesRadioList;
 
         /// <summary>
         /// 各类垃圾文件的扫描状态
@@ -38,19 +38,19 @@ namespace A
         public LTJ(NYF device)
         {
             _device = device;
-            RubbishImageFiles = new MTJ();
-            RubbishSoundFiles = new PTJ();
-            RubbishMailFiles = new PTJ();
-            RubbishSmsFiles = new PTJ();
-            RubbishAppFiles = new PTJ();
-            RubbishAddressFiles = new PTJ();
+            appList = new MTJ();
+            downloadTempList = new PTJ();
+            iTunesSyncList = new PTJ();
+            logFileList = new PTJ();
+            photoVideoList = new PTJ();
+            iTunesRadioList = new PTJ();
             _scanStates = new Dictionary<RubbishFileType, ZGK>();
-            _scanStates.Add(RubbishFileType.RubbishImageFile, ZGK.SCAN_NMAL);
-            _scanStates.Add(RubbishFileType.RubbishSoundFile, ZGK.SCAN_NMAL);
-            _scanStates.Add(RubbishFileType.RubbishAddress, ZGK.SCAN_NMAL);
-            _scanStates.Add(RubbishFileType.RubbishMail, ZGK.SCAN_NMAL);
-            _scanStates.Add(RubbishFileType.RubbishSms, ZGK.SCAN_NMAL);
-            _scanStates.Add(RubbishFileType.RubbishApplication, ZGK.SCAN_NMAL);
+            _scanStates.Add(RubbishFileType.AppRubbish, ZGK.SCAN_NMAL);
+            _scanStates.Add(RubbishFileType.DownloadTemp, ZGK.SCAN_NMAL);
+            _scanStates.Add(RubbishFileType.ITunesRadio, ZGK.SCAN_NMAL);
+            _scanStates.Add(RubbishFileType.ITunesSync, ZGK.SCAN_NMAL);
+            _scanStates.Add(RubbishFileType.LogFile, ZGK.SCAN_NMAL);
+            _scanStates.Add(RubbishFileType.PhotoVideo, ZGK.SCAN_NMAL);
         }
 
         /// <summary>
@@ -92,7 +92,7 @@ namespace A
         public ZGK GetScanState(RubbishFileType type)
         {
             // Throws KeyNotFoundException for a type not added in the constructor, such as
-            // INVALID, and throws NullReferenceException after Dispose.
+            // None, and throws NullReferenceException after Dispose.
             return _scanStates[type];
         }
 
@@ -119,40 +119,40 @@ namespace A
         {
             // Each list is emptied and the field nulled. Any FTJ still running against this cache
             // will then hit null references when it touches these fields.
-            if (RubbishImageFiles != null)
+            if (appList != null)
             {
-                RubbishImageFiles.Clear();
-                RubbishImageFiles = null;
+                appList.Clear();
+                appList = null;
             }
 
-            if (RubbishSoundFiles != null)
+            if (downloadTempList != null)
             {
-                RubbishSoundFiles.Clear();
-                RubbishSoundFiles = null;
+                downloadTempList.Clear();
+                downloadTempList = null;
             }
 
-            if (RubbishMailFiles != null)
+            if (iTunesSyncList != null)
             {
-                RubbishMailFiles.Clear();
-                RubbishMailFiles = null;
+                iTunesSyncList.Clear();
+                iTunesSyncList = null;
             }
 
-            if (RubbishSmsFiles != null)
+            if (logFileList != null)
             {
-                RubbishSmsFiles.Clear();
-                RubbishSmsFiles = null;
+                logFileList.Clear();
+                logFileList = null;
             }
 
-            if (RubbishAppFiles != null)
+            if (photoVideoList != null)
             {
-                RubbishAppFiles.Clear();
-                RubbishAppFiles = null;
+                photoVideoList.Clear();
+                photoVideoList = null;
             }
 
-            if (RubbishAddressFiles != null)
+            if (iTunesRadioList != null)
             {
-                RubbishAddressFiles.Clear();
-                RubbishAddressFiles = null;
+                iTunesRadioList.Clear();
+                iTunesRadioList = null;
             }
             if (_scanStates != null)
             {
@@ -165,35 +165,35 @@ namespace A
         /// 根据指定类型的文件返回垃圾文件的Cache数据
         /// </summary>
         /// <param name="type">指定类型的RubbishFileType</param>
-        /// <returns>对应类型的缓存，图片类型和无效类型返回null</returns>
+        /// <returns>对应类型的缓存，应用垃圾和None返回null</returns>
         public SPC FindRubbishFilesCache(RubbishFileType type)
         {
             switch (type)
             {
-                case RubbishFileType.RubbishSoundFile:
-                    return RubbishSoundFiles;
-                case RubbishFileType.RubbishAddress:
-                    return RubbishAddressFiles;
-                case RubbishFileType.RubbishMail:
-                    return RubbishMailFiles;
-                case RubbishFileType.RubbishSms:
-                    return RubbishSmsFiles;
-                case RubbishFileType.RubbishApplication:
-                    return RubbishAppFiles;
-                case RubbishFileType.INVALID:
-                case RubbishFileType.RubbishImageFile:
+                case RubbishFileType.DownloadTemp:
+                    return downloadTempList;
+                case RubbishFileType.ITunesRadio:
+                    return iTunesRadioList;
+                case RubbishFileType.ITunesSync:
+                    return iTunesSyncList;
+                case RubbishFileType.LogFile:
+                    return logFileList;
+                case RubbishFileType.PhotoVideo:
+                    return photoVideoList;
+                case RubbishFileType.None:
+                case RubbishFileType.AppRubbish:
                     return null;
                 default:
                     throw (new ArgumentException("SpaceCleanUp.Caches.FindRubbishFilesCache，" + "Invalid argument deviceIndex:" + type));
             }
         }
-        public QPC DB
+        public QPC AppJunkList
         {
-            // Exposes the photo cache through QPC. FindRubbishFilesCache returns null for photos,
-            // so this property is the way to reach them.
+            // Exposes the app junk through QPC. FindRubbishFilesCache returns null for app junk,
+            // so this property is the way to reach it.
             get
             {
-                return RubbishImageFiles;
+                return appList;
             }
         }
     }

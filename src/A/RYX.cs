@@ -18,7 +18,6 @@ namespace A
         {
             this.Device = device;
             this.scanResult = new NEX();
-            this.scanResult.Clear();
             this.cancelRequested = false;
             string path = WKX.I(DYX.Z(), HEX.I(14880), this.Device.I, HEX.I(14883));
             if (!Directory.Exists(path))

@@ -24,7 +24,6 @@ namespace A
         public List<string> GetVcardLinks(int version, string databasePath)
         {
             List<string> links = new List<string>();
-            links.Clear();
             // The copy sits beside the source with a fixed suffix, so a leftover from an earlier
             // run is removed before copying.
             string copyPath = StringConcat2.Concat(databasePath, "_IdeviceHelper");
@@ -122,10 +121,7 @@ namespace A
         /// </summary>
         private string ExtractVcardName(string url)
         {
-            string name = string.Empty;
-
-            name = DYX.DL("/[1-9][0-9]+\\.vcf", url);
-            return name;
+            return DYX.DL("/[1-9][0-9]+\\.vcf", url);
         }
     }
 }
