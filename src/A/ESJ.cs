@@ -36,7 +36,7 @@ namespace A
                         // Path.Combine drops AB when subPath is rooted, so the copy folder then
                         // ignores AB.
                         string targetPath = System.IO.Path.Combine(AB, subPath);
-                        DSJ handler = new DSJ(result, Z, targetPath, DB, EB, FB, GB);
+                        FoundFileCopier handler = new FoundFileCopier(result, Z, targetPath, DB, EB, FB, GB);
                         // A thread made this way is a foreground thread, so the process stays
                         // alive until handler.I returns, which can poll for a long time.
                         System.Threading.Thread thread = new System.Threading.Thread(handler.I);
@@ -54,7 +54,7 @@ namespace A
         internal static MMK I(YEB I, string Z, string AB, BKK BB, object CB)
         {
             YBB exporter = new YBB(I, new OWJ(Z), AB, FBB.IllIlIIllIllIl, BB, CB);
-            bool started = exporter.FB();
+            exporter.FB();
             return exporter;
         }
         /// <summary>
@@ -63,7 +63,7 @@ namespace A
         internal static MMK Z(YEB I, string Z, string AB, BKK BB, object CB)
         {
             BBB request = new BBB(I, Z, AB, BB, CB);
-            bool started = request.FB();
+            request.FB();
             return request;
         }
         /// <summary>
@@ -74,7 +74,7 @@ namespace A
             // Query and download build the same request type and differ only in which of the two
             // string slots is left empty.
             BBB request = new BBB(I, Z, string.Empty, AB, BB);
-            bool started = request.FB();
+            request.FB();
             return request;
         }
         /// <summary>
@@ -92,8 +92,7 @@ namespace A
         internal static MMK AB(YEB I, BKK Z, object AB)
         {
             // The list call is a query with a fixed request string.
-            MMK result = ESJ.Z(I, BUJ.I(1), Z, AB);
-            return result;
+            return ESJ.Z(I, BUJ.I(1), Z, AB);
         }
         /// <summary>
         /// 判断手机是否处于维修模式
@@ -142,7 +141,7 @@ namespace A
         /// <summary>
         /// 文件处理
         /// </summary>
-        private class DSJ
+        private class FoundFileCopier
         {
             /// <summary>
             /// Polls targetPath for files matching each pattern and copies the first match of each
@@ -160,20 +159,19 @@ namespace A
             private int searchDepth = 7;
             private MMK asyncResult;//异步状态
 
-            public DSJ(MMK I, int Z, string AB, string[] BB, MSJ CB, bool DB, bool EB)
+            public FoundFileCopier(MMK asyncResult, int searchDepth, string targetPath, string[] patterns, MSJ fileFoundCallback, bool completeWhenDone, bool parseUpBack)
             {
-                this.asyncResult = I;
-                this.searchDepth = Z;
-                this.fileFoundCallback = CB;
-                this.completeWhenDone = DB;
-                this.parseUpBack = EB;
-                this.targetPath = AB;
-                this.pendingPatterns.Clear();
-                if (BB != null)
+                this.asyncResult = asyncResult;
+                this.searchDepth = searchDepth;
+                this.fileFoundCallback = fileFoundCallback;
+                this.completeWhenDone = completeWhenDone;
+                this.parseUpBack = parseUpBack;
+                this.targetPath = targetPath;
+                if (patterns != null)
                 {
-                    if (BB.Length > 0)
+                    if (patterns.Length > 0)
                     {
-                        this.pendingPatterns.AddRange(BB);
+                        this.pendingPatterns.AddRange(patterns);
                     }
                 }
             }
@@ -194,7 +192,6 @@ namespace A
                         {
                             string searchRoot = this.targetPath;
                             System.Collections.Generic.List<string> parsedPatterns = new System.Collections.Generic.List<string>();
-                            parsedPatterns.Clear();
                             string[] patterns = this.pendingPatterns.ToArray();
                             try
                             {
@@ -224,11 +221,11 @@ namespace A
                                                     {
                                                         // GetFiles promises no order, so with several
                                                         // matches which file is taken is not fixed.
-                                                        int copyResult = this.CopyToTarget(foundFiles[0]);
+                                                        this.CopyToTarget(foundFiles[0]);
                                                         OUK.I(FUJ.I(BUJ.I(213), foundFiles[0]), NUK.IllIlIIllIllIl);
                                                         if (this.fileFoundCallback != null)
                                                         {
-                                                            int callbackResult = this.fileFoundCallback(foundFiles[0]);
+                                                            this.fileFoundCallback(foundFiles[0]);
                                                         }
                                                         //需要解析的文件重新调用解析方法进行处理，解析后得到新的文件名列表
                                                         if (this.parseUpBack && foundFiles[0].ToLower().Contains(BUJ.I(250)))
@@ -277,15 +274,15 @@ namespace A
                                                     {
                                                         if (parsedFiles.Length > 0)
                                                         {
-                                                            int copyResult = this.CopyToTarget(parsedFiles[0]);
+                                                            this.CopyToTarget(parsedFiles[0]);
                                                             OUK.I(FUJ.I(BUJ.I(331), parsedFiles[0]), NUK.IllIlIIllIllIl);
                                                             if (this.fileFoundCallback != null)
                                                             {
-                                                                int callbackResult = this.fileFoundCallback(parsedFiles[0]);
+                                                                this.fileFoundCallback(parsedFiles[0]);
                                                             }
                                                             if (parsedPatterns.Contains(parsedPattern))
                                                             {
-                                                                bool removed = parsedPatterns.Remove(parsedPattern);
+                                                                parsedPatterns.Remove(parsedPattern);
                                                             }
                                                         }
                                                     }

@@ -6,40 +6,40 @@ using System.Threading;
 namespace A
 {
     /// <summary>
-    /// Holds the lists that ISJ fills: i gets the main list, l the second list, and k the count
-    /// that ends the retry loop.
+    /// Holds the lists that ScanAppTask fills: appList gets the main list, unignoredAppList the
+    /// second list, and appCount the count that ends the retry loop.
     /// </summary>
-    internal class HSJ : RMC, IDisposable
+    internal class IOSAppUninstallManager : RMC, IDisposable
     {
         private CNF device;
-        internal List<QMC> i;
-        internal QSJ j;
-        internal int k;
-        internal List<QMC> l;
+        internal List<QMC> appList;
+        internal QSJ appManager;
+        internal int appCount;
+        internal List<QMC> unignoredAppList;
 
-        public HSJ(CNF I)
+        public IOSAppUninstallManager(CNF I)
         {
             device = I;
-            i = new List<QMC>();
-            j = new QSJ(I.PC);
-            l = new List<QMC>();
+            appList = new List<QMC>();
+            appManager = new QSJ(I.PC);
+            unignoredAppList = new List<QMC>();
         }
         /// <summary>
         /// 运行CydiaHttp
         /// </summary>
-        public MMK I(int I, SMC Z, SMC AB, BKK BB, object CB)
+        public MMK ScanApps(int I, SMC Z, SMC AB, BKK BB, object CB)
         {
-            ISJ request = new ISJ(this, I, Z, AB, BB, CB);
-            bool started = request.FB(false);
+            ScanAppTask request = new ScanAppTask(this, I, Z, AB, BB, CB);
+            request.FB(false);
             return request;
         }
         /// <summary>
         /// 去安装，卸载，更新插件
         /// </summary>
-        public MMK Z(List<QMC> I, SMC Z, TMC AB, BKK BB, object CB)
+        public MMK UninstallApps(List<QMC> I, SMC Z, TMC AB, BKK BB, object CB)
         {
-            JSJ request = new JSJ(this, I, Z, AB, BB, CB);
-            bool started = request.FB(false);
+            UninstallAppTask request = new UninstallAppTask(this, I, Z, AB, BB, CB);
+            request.FB(false);
             return request;
         }
         /// <summary>
@@ -47,42 +47,42 @@ namespace A
         /// </summary>
         public void Dispose()
         {
-            // i is cleared before it is replaced, so a list obtained earlier from AB is emptied
-            // too; l is left as is.
-            if (j != null)
+            // appList is cleared before it is replaced, so a list obtained earlier from AppList is
+            // emptied too; unignoredAppList is left as is.
+            if (appManager != null)
             {
-                j = QUJ.I;
+                appManager = QUJ.I;
             }
-            i.Clear();
-            i = RUJ.I;
+            appList.Clear();
+            appList = RUJ.I;
         }
 
-        public List<QMC> AB
+        public List<QMC> AppList
         {
-            get { return i; }
+            get { return appList; }
         }
 
-        public int BB
+        public int AppCount
         {
-            get { return k; }
-            set { k = value; }
+            get { return appCount; }
+            set { appCount = value; }
         }
 
-        public List<QMC> CB
+        public List<QMC> UnignoredAppList
         {
-            get { return l; }
+            get { return unignoredAppList; }
         }
     }
 
-    internal class ISJ : MTJ
+    internal class ScanAppTask : MTJ
     {
-        private HSJ owner;
+        private IOSAppUninstallManager owner;
         private SMC packageInfoBlock;
         private SMC packageListCompleteBlock;
         private int timeoutSeconds;
         private bool cancelled;
 
-        public ISJ(HSJ I, int Z, SMC AB, SMC BB, BKK CB, object DB)
+        public ScanAppTask(IOSAppUninstallManager I, int Z, SMC AB, SMC BB, BKK CB, object DB)
             : base(CB, DB)
         {
             this.owner = I;
@@ -93,12 +93,12 @@ namespace A
 
         public override void AB()
         {
-            // cancelled is set before j is asked to stop, so the retry loop sees it once the
+            // cancelled is set before appManager is asked to stop, so the retry loop sees it once the
             // pending call returns.
             this.cancelled = true;
-            if (this.owner.j != null)
+            if (this.owner.appManager != null)
             {
-                bool stopped = this.owner.j.I();
+                this.owner.appManager.I();
             }
 
             base.AB();
@@ -112,24 +112,24 @@ namespace A
                 RC = AKK.IllIllIllIllIl;
                 // Owner lists are cleared first and filled only after the loop, so readers see
                 // empty lists for the whole run, and still empty ones after an exception.
-                this.owner.i.Clear();
+                this.owner.appList.Clear();
                 Trace.WriteLine(BUJ.I(1061));
                 List<TSJ> packages = new List<TSJ>();
                 List<TSJ> otherPackages = new List<TSJ>();
-                this.owner.l.Clear();
-                this.owner.k = 0;
+                this.owner.unignoredAppList.Clear();
+                this.owner.appCount = 0;
                 int attempts = 0;
                 // Up to 6 calls, with 300 ms between them: the loop breaks once attempts exceeds
                 // 5, so sleeping adds 1500 ms at most. Running out is not an error; RC stays
                 // success and the lists may be empty. Each call replaces both lists, so only the
                 // last call's results are kept.
-                while (this.owner.k == 0 && !this.cancelled)
+                while (this.owner.appCount == 0 && !this.cancelled)
                 {
                     Trace.Flush();
-                    packages = this.owner.j.I(ref this.owner.k, ref otherPackages, this.timeoutSeconds, this.packageInfoBlock, this.packageListCompleteBlock, this);
+                    packages = this.owner.appManager.I(ref this.owner.appCount, ref otherPackages, this.timeoutSeconds, this.packageInfoBlock, this.packageListCompleteBlock, this);
                     attempts++;
                     Trace.WriteLine(FUJ.I(BUJ.I(1096), attempts.ToString()));
-                    if (this.owner.k == 0)
+                    if (this.owner.appCount == 0)
                     {
                         if (!this.cancelled)
                         {
@@ -145,11 +145,11 @@ namespace A
                 Trace.WriteLine(BUJ.I(1129));
                 foreach (TSJ package in packages)
                 {
-                    this.owner.i.Add(package);
+                    this.owner.appList.Add(package);
                 }
                 foreach (TSJ otherPackage in otherPackages)
                 {
-                    this.owner.l.Add(otherPackage);
+                    this.owner.unignoredAppList.Add(otherPackage);
                 }
             }
             catch (System.Exception ex)
@@ -165,15 +165,15 @@ namespace A
         }
     }
 
-    internal class JSJ : MTJ
+    internal class UninstallAppTask : MTJ
     {
-        private HSJ owner;
+        private IOSAppUninstallManager owner;
         private List<QMC> packages;
         private SMC packageInfoBlock;
         private TMC installedCallback;
         private bool cancelled;
 
-        public JSJ(HSJ I, List<QMC> Z, SMC AB, TMC BB, BKK CB, object DB)
+        public UninstallAppTask(IOSAppUninstallManager I, List<QMC> Z, SMC AB, TMC BB, BKK CB, object DB)
             : base(CB, DB)
         {
             this.owner = I;
@@ -215,7 +215,7 @@ namespace A
 
                     this.IncreaseProgress(ref progress);
                     Trace.WriteLine(MUJ.I(BUJ.I(1280), progress.ToString(), BUJ.I(1327), package.DisplayName));
-                    bool succeeded = this.owner.j.I(new TSJ[] { package }, false);
+                    bool succeeded = this.owner.appManager.I(new TSJ[] { package }, false);
                     Trace.WriteLine(FUJ.I(BUJ.I(1348), succeeded ? BUJ.I(1407) : BUJ.I(1422)));
                     // Each package adds 2.5 s after its call before the finished callback fires.
                     Thread.Sleep(2500);

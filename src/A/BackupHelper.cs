@@ -15,30 +15,29 @@ namespace A
     /// Deletes backup files that match a list of name patterns on a background thread, and reports
     /// device free space and whether a backup is encrypted.
     /// </summary>
-    internal class ESJ
+    internal class BackupHelper
     {
         private string psDeviceID;
 		private int piBackupSpace;
-        private NYF loNfcDevice;
+        private NYF device;
         private bool pbIsComplete = false;
         private HSJ threadAction;
         private bool pbFinishChecking = false;
         private bool pbIsCancel = false;
         public string dstPath;
-        public ESJ(NYF loNfcDevice)
+        public BackupHelper(NYF device)
         {
-            // The list must exist before DeleteApps clears and refills it, because the worker
+            // The list must exist before WatchBackupFiles clears and refills it, because the worker
             // thread reads it.
-            psFilesExtArray = new List<string>();
+            watchedFiles = new List<string>();
 
-            this.loNfcDevice = loNfcDevice;
-			this.psDeviceID = loNfcDevice.VC.I;
+            this.device = device;
+			this.psDeviceID = device.VC.I;
 			this.piBackupSpace = 0;
             dstPath = string.Empty;
-            psFilesExtArray.Clear();
         }
 
-        private List<string> psFilesExtArray;
+        private List<string> watchedFiles;
 
         /// <summary>
         /// Returns the free space reported for the device, 0 if nothing was reported, or -1 if the
@@ -49,7 +48,7 @@ namespace A
             int result = 0;
             try
             {
-                AGK result1 = YRJ.AB(loNfcDevice.VC, null, string.Empty);
+                AGK result1 = YRJ.AB(device.VC, null, string.Empty);
                 result = QUK.I(result1, -1);
             }
             catch (Exception ex)
@@ -71,7 +70,7 @@ namespace A
         /// followed closely by the closing dict tag. Any failure, including a missing file, gives
         /// false.
         /// </summary>
-        public bool IsPasscodeLock(string dstPath)
+        public bool IsEncrypted(string dstPath)
         {
             bool bResult = false;
             try
@@ -93,11 +92,9 @@ namespace A
                 int readedLen = mainFs.Read(srcBuffer, 0, (int)manifestFileLen);
                 mainFs.Close();
 
-                byte[] dstbuffer = new byte[(int)manifestFileLen];
-
                 // The raw manifest may be binary, so it is converted to XML text before the key is
                 // searched as a string.
-                dstbuffer = VQK.I(srcBuffer).I(XQK.Xml);
+                byte[] dstbuffer = VQK.I(srcBuffer).I(XQK.Xml);
 
                 string Data = Encoding.Default.GetString(dstbuffer);
                 // Null, newline and bell characters are removed so the key and its value sit
@@ -133,16 +130,16 @@ namespace A
         /// Always returns 0. The deletion runs on a background thread, so a null or empty list
         /// starts nothing.
         /// </summary>
-        private int DeleteApps(string[] list, HSJ action, bool need_msg = true)
+        private int WatchBackupFiles(string[] list, HSJ action, bool need_msg = true)
         {
-            psFilesExtArray.Clear();
+            watchedFiles.Clear();
 
 			if (null != list && list.Length > 0)
 			{
-				this.psFilesExtArray.AddRange(list);
+				this.watchedFiles.AddRange(list);
                 this.threadAction = action;
                 // IsBackground lets the process exit without waiting for this thread.
-                Thread ReadThread = new System.Threading.Thread(new ThreadStart(Check));
+                Thread ReadThread = new System.Threading.Thread(new ThreadStart(WatchFiles));
                 ReadThread.IsBackground = true;
                 ReadThread.Start();
 			}
@@ -150,58 +147,57 @@ namespace A
         }
 
         /// <summary>
-        /// Runs on the worker thread. It deletes the first file that matches each pattern under the
-        /// device's folder inside dstPath. An empty dstPath skips the deletion, but CleanupFinish
+        /// Runs on the worker thread. It hands the first file that matches each pattern under the
+        /// device's folder inside dstPath to the action. An empty dstPath skips the deletion, but CleanupFinish
         /// still runs.
         /// </summary>
-        private void Check()
+        private void WatchFiles()
         {
             if (!string.IsNullOrEmpty(this.dstPath) && !Directory.Exists(this.dstPath))
             {
-                DirectoryInfo di = Directory.CreateDirectory(this.dstPath);
+                Directory.CreateDirectory(this.dstPath);
             }
 
-            if (!string.IsNullOrEmpty(this.dstPath) && Directory.Exists(this.dstPath) && psFilesExtArray.Count > 0)
+            if (!string.IsNullOrEmpty(this.dstPath) && Directory.Exists(this.dstPath) && watchedFiles.Count > 0)
             {
                 //calculate size of backup contents.
                 string strPath = this.dstPath;
                 // The device-id subfolder is appended only if dstPath does not already contain it,
                 // compared case-insensitively.
-                if (!dstPath.ToLower().Contains(loNfcDevice.SC.NHB.ToLower()))
+                if (!dstPath.ToLower().Contains(device.SC.NHB.ToLower()))
                 {
-                    strPath = System.IO.Path.Combine(this.dstPath, loNfcDevice.SC.NHB);
+                    strPath = System.IO.Path.Combine(this.dstPath, device.SC.NHB);
                 }
 
-                List<string> LargeFilelist = new List<string>();
-                LargeFilelist.Clear();
+                List<string> attachmentFiles = new List<string>();
 
-                int DeleteAppCount = psFilesExtArray.Count;
+                int DeleteAppCount = watchedFiles.Count;
 
-                string[] tmpSMSArray = psFilesExtArray.ToArray();
+                string[] patterns = watchedFiles.ToArray();
                 try
                 {
                     // Patterns are searched again once a second until every one has matched or the
                     // run is cancelled. A pattern that never matches keeps the loop running until
                     // cancellation.
-                    while (psFilesExtArray.Count > 0 && !pbIsCancel)
+                    while (watchedFiles.Count > 0 && !pbIsCancel)
                     {
-                        foreach (string tmp in tmpSMSArray)
+                        foreach (string tmp in patterns)
                         {
 
                             string[] filesExt = Directory.GetFiles(strPath, tmp, SearchOption.AllDirectories);
                             if (null != filesExt && filesExt.Length > 0)
                             {
-                                int iRet = threadAction(filesExt[0]);
+                                threadAction(filesExt[0]);
                                 // Finding this particular file produces a second list of names
                                 // that are deleted in the next phase.
                                 if (filesExt[0].ToLower().Contains("eba8e0f81eaed63c51285b5ffc20794fa7d19315"))
                                 {
-                                    ITJ mms3 = new ITJ();
-                                    LargeFilelist = mms3.I(loNfcDevice.SC.IU.Major, filesExt[0]);
+                                    ITJ smsReader = new ITJ();
+                                    attachmentFiles = smsReader.I(device.SC.IU.Major, filesExt[0]);
                                 }
-                                if (psFilesExtArray.Contains(tmp))
+                                if (watchedFiles.Contains(tmp))
                                 {
-                                    bool bc = psFilesExtArray.Remove(tmp);
+                                    watchedFiles.Remove(tmp);
                                 }
                             }
                         }
@@ -210,21 +206,21 @@ namespace A
                     }
                     // The second phase uses the same rules as the first: first match per name, one
                     // pass per second, stop on cancel.
-                    if (LargeFilelist.Count > 0)
+                    if (attachmentFiles.Count > 0)
                     {
-                        tmpSMSArray = LargeFilelist.ToArray();
-                        while (LargeFilelist.Count > 0 && !pbIsCancel)
+                        patterns = attachmentFiles.ToArray();
+                        while (attachmentFiles.Count > 0 && !pbIsCancel)
                         {
-                            foreach (string tmp in tmpSMSArray)
+                            foreach (string tmp in patterns)
                             {
 
                                 string[] filesExt = Directory.GetFiles(strPath, tmp, SearchOption.AllDirectories);
                                 if (null != filesExt && filesExt.Length > 0)
                                 {
-                                    int iRet = threadAction(filesExt[0]);
-                                    if (LargeFilelist.Contains(tmp))
+                                    threadAction(filesExt[0]);
+                                    if (attachmentFiles.Contains(tmp))
                                     {
-                                        bool bc = LargeFilelist.Remove(tmp);
+                                        attachmentFiles.Remove(tmp);
                                     }
                                 }
 
@@ -247,7 +243,7 @@ namespace A
                 }
             }
 
-            bool bRet = CleanupFinish();
+            CleanupFinish();
         }
 
         public bool CleanupFinish()
@@ -281,7 +277,7 @@ namespace A
                 VPK.I("*******************C:\\ " + rootPath + "  Length:" + dilen.ToString(), UPK.l_Tool);
 
                 depath = Path.Combine(rootPath, @"CUSTOM_BACKUPS");
-                if (false == Directory.Exists(depath))
+                if (!Directory.Exists(depath))
                 {
                     Directory.CreateDirectory(depath);
                 }
@@ -310,7 +306,7 @@ namespace A
 
             if (!Directory.Exists(depath))
             {
-                DirectoryInfo di = Directory.CreateDirectory(depath);
+                Directory.CreateDirectory(depath);
             }
 
             return depath;
@@ -336,13 +332,13 @@ namespace A
             _info = _info + "; Do not Copy this file or Edit this file.\r\n";
 
             _info = _info + "\r\n[Basic]\r\n";
-            _info = _info + "Module=" + loNfcDevice.SC.UEB + "\r\n";
+            _info = _info + "Module=" + device.SC.UEB + "\r\n";
 
             _info = _info + "\r\n[Current Device]\r\n";
-            _info = _info + "Module=" + loNfcDevice.SC.MBB + "\r\n";
+            _info = _info + "Module=" + device.SC.MBB + "\r\n";
 
             _info = _info + "\r\n[Current Host]\r\n";
-            _info = _info + "Module=" + loNfcDevice.SC.MBB + "\r\n";
+            _info = _info + "Module=" + device.SC.MBB + "\r\n";
 
             _info = _info + "\r\n[Current Guest]\r\n";
             // A fresh GUID without dashes, in upper case, is written each time the file is
@@ -351,7 +347,7 @@ namespace A
             _info = _info + "Module=" + guid + "\r\n";
 
             _info = _info + "\r\n[Current SIM CARD]\r\n";
-            _info = _info + "Module=" + loNfcDevice.SC.IMEI + "\r\n";
+            _info = _info + "Module=" + device.SC.IMEI + "\r\n";
 
             DateTime dateTime = System.DateTime.Now;
             string timenow = String.Format("{0:yyyy-MM-dd HH:mm:ss}", dateTime);
@@ -359,21 +355,21 @@ namespace A
             _info = _info + "Module=" + timenow + "\r\n";
 
             _info = _info + "\r\n[Target Device]\r\n";
-            _info = _info + "Module=" + loNfcDevice.SC.XEB + "\r\n";
+            _info = _info + "Module=" + device.SC.XEB + "\r\n";
 
             _info = _info + "\r\n[iOS Version]\r\n";
-            _info = _info + "Module=" + loNfcDevice.SC.OSVersion.ToString() + "\r\n";
+            _info = _info + "Module=" + device.SC.OSVersion.ToString() + "\r\n";
 
             _info = _info + "\r\n[Serial number]\r\n";
-            _info = _info + "Module=" + loNfcDevice.SC.SerialNumber + "\r\n";
+            _info = _info + "Module=" + device.SC.SerialNumber + "\r\n";
 
             _info = _info + "\r\n[UDID]\r\n";
-            _info = _info + "Module=" + loNfcDevice.SC.NHB + "\r\n";
+            _info = _info + "Module=" + device.SC.NHB + "\r\n";
 
             _info = _info + "\r\n[BackupGenerate]\r\n";
             _info = _info + "; This group contains the instructions for\r\n";
             _info = _info + "; the Backup application migration.\r\n";
-            _info = _info + "Module=" + loNfcDevice.SC.NHB.ToUpper() + "\r\n";
+            _info = _info + "Module=" + device.SC.NHB.ToUpper() + "\r\n";
 
             _info = _info + "\r\n[BasicInfo]\r\n";
             _info = _info + "; Below this comment 2 device information.\r\n";
@@ -410,13 +406,13 @@ namespace A
             try
             {
                 string sInput = txtInput + "-" + huis;
-                System.Security.Cryptography.SHA1CryptoServiceProvider hash_md5 = new System.Security.Cryptography.SHA1CryptoServiceProvider();
+                System.Security.Cryptography.SHA1CryptoServiceProvider sha1 = new System.Security.Cryptography.SHA1CryptoServiceProvider();
                 StringBuilder sb = new StringBuilder();
                 byte[] data = System.Text.Encoding.UTF8.GetBytes(sInput);
-                byte[] md5Data = hash_md5.ComputeHash(data);
-                for (int i = 0; i < md5Data.Length; i++)
+                byte[] hashData = sha1.ComputeHash(data);
+                for (int i = 0; i < hashData.Length; i++)
                 {
-                    sb.Append(md5Data[i].ToString("x2"));
+                    sb.Append(hashData[i].ToString("x2"));
                 }
                 return sb.ToString();
             }
