@@ -13,7 +13,7 @@ namespace A
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]private string identifier;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]private string path;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]private Bitmap icon;
-        public IYX Type;
+        public AppUser Type;
         public ZALRELIN.Device.AppIgnoreType IgnoreType;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]private DateTime lastUseTime;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]private long appSize;
@@ -30,7 +30,7 @@ namespace A
             this.Indentifier = string.Empty;
             this.Path = string.Empty;
             // New entries count as user-installed apps with no ignore mode until set otherwise.
-            this.Type = IYX.user_installed_apps;
+            this.Type = AppUser.User;
             this.IgnoreType = ZALRELIN.Device.AppIgnoreType.None;
             this.LastUseTime = DateTime.MinValue;
             this.AppSize = 0L;

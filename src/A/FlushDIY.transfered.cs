@@ -86,7 +86,7 @@ namespace A
 			backupPath = path;
 			// The result is not checked, so the sync still starts when the device info file could
 			// not be written.
-			bool infoWritten = WriteDeviceInfo(path);
+			WriteDeviceInfo(path);
 			XJN result = YGX.I(this.device.ZW, path, handler, RKX.I);
             return result;
 		}
@@ -199,7 +199,7 @@ namespace A
 			try
 			{
 				XJN sync = JFX.I(state);
-				bool attached = task.BB(sync);
+				task.BB(sync);
 				XAN result = sync.HB(-1);
 				bool succeeded = result.IsSuccessCompleted || (result.Cancelled && result.ErrorCode == 0);
                 if (succeeded)

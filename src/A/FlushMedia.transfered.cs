@@ -23,7 +23,6 @@ namespace A
         {
             this.device = targetDevice;
             this.items = new NEX();
-            this.items.Clear();
             this.cancelled = false;
             // The per-device cache folder is created at construction; its parent is created first.
             this.cacheDirectory = WKX.I(DYX.Z(), HEX.I(14880), this.device.I, HEX.I(22173));
@@ -110,15 +109,15 @@ namespace A
                     }
                     try
                     {
-                        bool refreshed = fileService.BL(HEX.I(21118));
+                        fileService.BL(HEX.I(21118));
                         JKN.I(HEX.I(21613), MKN.DL);
-                        bool committed = fileService.SL(HEX.I(21118));
+                        fileService.SL(HEX.I(21118));
                         JKN.I(HEX.I(21690), MKN.DL);
                         // Devices with a major version below 8 also get a second refresh.
                         bool olderSystem = device.I.I.Major < 8;
                         if (olderSystem)
                         {
-                            bool refreshedLegacy = fileService.BL(HEX.I(21767));
+                            fileService.BL(HEX.I(21767));
                             JKN.I(HEX.I(21816), MKN.DL);
                         }
                     }

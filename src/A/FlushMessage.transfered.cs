@@ -22,7 +22,6 @@ namespace A
 			this.cancelled = false;
 			this.device = targetDevice;
 			this.items = new NEX();
-			this.items.Clear();
 		}
 		public bool I()
 		{

@@ -34,7 +34,6 @@ namespace A
             fileService = this.device.I;
             KGX.I(fileService, false);
             NEX found = new NEX();
-            found.Clear();
             try
             {
                 progress.HQ(30);
@@ -138,8 +137,8 @@ namespace A
                             {
                                 // The refresh and commit only run after an uncancelled run; errors
                                 // from them are ignored.
-                                bool refreshed = fileService.BL(HEX.I(23189));
-                                bool committed = fileService.SL(HEX.I(23189));
+                                fileService.BL(HEX.I(23189));
+                                fileService.SL(HEX.I(23189));
                             }
                             catch
                             {

@@ -84,7 +84,7 @@ namespace A
             {
                 // Cancel runs on the thread pool because it can block for up to 5 seconds waiting
                 // for the cleaner to be created.
-                bool queued = ThreadPool.QueueUserWorkItem(new WaitCallback(this.Cancel));
+                ThreadPool.QueueUserWorkItem(new WaitCallback(this.Cancel));
                 base.DL();
             }
             catch (Exception ex)
@@ -275,7 +275,7 @@ namespace A
                         WaitForCleaner(() => dataCleaner);
                         if (dataCleaner != null)
                         {
-                            bool stopped = dataCleaner.I();
+                            dataCleaner.I();
                         }
                         break;
                     }
@@ -295,7 +295,7 @@ namespace A
                         WaitForCleaner(() => fileCleaner);
                         if (fileCleaner != null)
                         {
-                            bool stopped = fileCleaner.I();
+                            fileCleaner.I();
                         }
                         break;
                     }
@@ -305,7 +305,7 @@ namespace A
                         WaitForCleaner(() => mediaCleaner);
                         if (mediaCleaner != null)
                         {
-                            bool stopped = mediaCleaner.I();
+                            mediaCleaner.I();
                         }
                         break;
                     }
@@ -315,7 +315,7 @@ namespace A
                         WaitForCleaner(() => messageCleaner);
                         if (messageCleaner != null)
                         {
-                            bool stopped = messageCleaner.I();
+                            messageCleaner.I();
                         }
                         break;
                     }
@@ -325,7 +325,7 @@ namespace A
                         WaitForCleaner(() => thumbnailCleaner);
                         if (thumbnailCleaner != null)
                         {
-                            bool stopped = thumbnailCleaner.I();
+                            thumbnailCleaner.I();
                         }
                         break;
                     }

@@ -28,20 +28,20 @@ namespace A
         DL
     }
 
-    public enum IYX
+    public enum AppUser
     {
-        I,
-        Z
+        User,
+        System
     }
 
     internal delegate void PhotoSizeEventHandler(long size, CIV.FIV photo);
 
-    public enum NYX
+    public enum CleanType
     {
-        I,
-        Z,
-        DL,
-        LL
+        AppNeed,
+        AppCookie,
+        AppCache,
+        AppTmp
     }
 
     public interface LYX

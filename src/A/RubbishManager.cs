@@ -19,20 +19,20 @@ namespace A
         {
             this.device = device;
             this.apps = new AppRubbishCollection();
-            this.firstTypeFiles = new RubbishFileList();
-            this.secondTypeFiles = new RubbishFileList();
-            this.thirdTypeFiles = new RubbishFileList();
-            this.fourthTypeFiles = new RubbishFileList();
-            this.sixthTypeFiles = new RubbishFileList();
+            this.logFileList = new RubbishFileList();
+            this.photoVideoList = new RubbishFileList();
+            this.iTunesRadioList = new RubbishFileList();
+            this.iTunesSyncList = new RubbishFileList();
+            this.downloadTempList = new RubbishFileList();
             this.states = new Dictionary<RubbishFileType, EIN>();
-            // States exist only for categories 1 to 6; GetState with any other value throws
+            // States exist only for the six categories; GetState with any other value throws
             // KeyNotFoundException.
-            this.states.Add((RubbishFileType)5, default(EIN));
-            this.states.Add((RubbishFileType)6, default(EIN));
-            this.states.Add((RubbishFileType)3, default(EIN));
-            this.states.Add((RubbishFileType)4, default(EIN));
-            this.states.Add((RubbishFileType)1, default(EIN));
-            this.states.Add((RubbishFileType)2, default(EIN));
+            this.states.Add(RubbishFileType.AppRubbish, default(EIN));
+            this.states.Add(RubbishFileType.DownloadTemp, default(EIN));
+            this.states.Add(RubbishFileType.ITunesRadio, default(EIN));
+            this.states.Add(RubbishFileType.ITunesSync, default(EIN));
+            this.states.Add(RubbishFileType.LogFile, default(EIN));
+            this.states.Add(RubbishFileType.PhotoVideo, default(EIN));
         }
 
         /// <summary>
@@ -83,30 +83,30 @@ namespace A
                 this.apps.Clear();
                 this.apps = YFX.I;
             }
-            if(this.firstTypeFiles != null)
+            if(this.logFileList != null)
             {
-                this.firstTypeFiles.Clear();
-                this.firstTypeFiles = EFX.I;
+                this.logFileList.Clear();
+                this.logFileList = EFX.I;
             }
-            if(this.secondTypeFiles != null)
+            if(this.photoVideoList != null)
             {
-                this.secondTypeFiles.Clear();
-                this.secondTypeFiles = EFX.I;
+                this.photoVideoList.Clear();
+                this.photoVideoList = EFX.I;
             }
-            if(this.thirdTypeFiles != null)
+            if(this.iTunesRadioList != null)
             {
-                this.thirdTypeFiles.Clear();
-                this.thirdTypeFiles = EFX.I;
+                this.iTunesRadioList.Clear();
+                this.iTunesRadioList = EFX.I;
             }
-            if(this.fourthTypeFiles != null)
+            if(this.iTunesSyncList != null)
             {
-                this.fourthTypeFiles.Clear();
-                this.fourthTypeFiles = EFX.I;
+                this.iTunesSyncList.Clear();
+                this.iTunesSyncList = EFX.I;
             }
-            if(this.sixthTypeFiles != null)
+            if(this.downloadTempList != null)
             {
-                this.sixthTypeFiles.Clear();
-                this.sixthTypeFiles = EFX.I;
+                this.downloadTempList.Clear();
+                this.downloadTempList = EFX.I;
             }
             if(this.states != null)
             {
@@ -116,24 +116,24 @@ namespace A
         }
 
         /// <summary>
-        /// Categories 0 and 5 have no file list and return null; any value outside 0 to 6 throws.
+        /// None and AppRubbish have no file list and return null; a value that names no category throws.
         /// </summary>
         public YMW GetFileList(RubbishFileType type)
         {
             switch(type)
             {
-                case (RubbishFileType)6:
-                    return this.sixthTypeFiles;
-                case (RubbishFileType)3:
-                    return this.thirdTypeFiles;
-                case (RubbishFileType)4:
-                    return this.fourthTypeFiles;
-                case (RubbishFileType)1:
-                    return this.firstTypeFiles;
-                case (RubbishFileType)2:
-                    return this.secondTypeFiles;
-                case (RubbishFileType)0:
-                case (RubbishFileType)5:
+                case RubbishFileType.DownloadTemp:
+                    return this.downloadTempList;
+                case RubbishFileType.ITunesRadio:
+                    return this.iTunesRadioList;
+                case RubbishFileType.ITunesSync:
+                    return this.iTunesSyncList;
+                case RubbishFileType.LogFile:
+                    return this.logFileList;
+                case RubbishFileType.PhotoVideo:
+                    return this.photoVideoList;
+                case RubbishFileType.None:
+                case RubbishFileType.AppRubbish:
                     return null;
             }
             throw new ArgumentException("Invalide value of Rubbish file type:" + type.ToString());
@@ -148,11 +148,11 @@ namespace A
         }
 
         internal AppRubbishCollection apps;
-        internal RubbishFileList firstTypeFiles;
-        internal RubbishFileList secondTypeFiles;
-        internal RubbishFileList thirdTypeFiles;
-        internal RubbishFileList fourthTypeFiles;
-        internal RubbishFileList sixthTypeFiles;
+        internal RubbishFileList logFileList;
+        internal RubbishFileList photoVideoList;
+        internal RubbishFileList iTunesRadioList;
+        internal RubbishFileList iTunesSyncList;
+        internal RubbishFileList downloadTempList;
         private OJV device;
         private Dictionary<ZALRELIN.Device.RubbishFileType, EIN> states;
     }
