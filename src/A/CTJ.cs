@@ -101,7 +101,7 @@ namespace A {
         /// from 30 to 100 while files are checked against the copied databases. The list returned
         /// holds whatever was found, even after a cancel or an error.
         /// </summary>
-        public PTJ I(GTJ progress, NPC onFound, OPC onScanning) {
+        public PTJ I(ISEProgress progress, NPC onFound, OPC onScanning) {
             VPK.I(WTJ.I(19224), UPK.I);
             bool success = true;
             this.rubbishFiles.Clear();
@@ -152,7 +152,7 @@ namespace A {
                 string[] primaryFiles = ASJ.I(this.fileSystem, primaryFolder, null, null, onScanning);
                 int primaryCount = primaryFiles.Length;
                 VPK.I(AUJ.I(WTJ.I(20068), primaryCount.ToString()), UPK.I);
-                progress.QD(5);
+                progress.OnSEProgress(5);
                 string secondaryFolder = WTJ.I(20254);
                 folderItem = new QTJ();
                 folderItem.I = Path.GetFileName(secondaryFolder);
@@ -166,7 +166,7 @@ namespace A {
                 string[] secondaryFiles = ASJ.I(this.fileSystem, secondaryFolder, null, null, onScanning);
                 int secondaryCount = secondaryFiles.Length;
                 VPK.I(AUJ.I(WTJ.I(20295), secondaryCount.ToString()), UPK.I);
-                progress.QD(10);
+                progress.OnSEProgress(10);
                 string thirdFolder = WTJ.I(20479);
                 folderItem = new QTJ();
                 folderItem.I = Path.GetFileName(thirdFolder);
@@ -182,7 +182,7 @@ namespace A {
                 string[] thirdFiles = ASJ.I(this.fileSystem, thirdFolder, new string[] { WTJ.I(20490), WTJ.I(20501) }, null, onScanning);
                 int thirdCount = thirdFiles.Length;
                 VPK.I(AUJ.I(WTJ.I(20512), thirdCount.ToString()), UPK.I);
-                progress.QD(15);
+                progress.OnSEProgress(15);
                 // Files from the third, fourth and fifth folders are candidates. They count as
                 // junk only if no path in the links database refers to them.
                 List<string> candidateFiles = new List<string>();
@@ -200,7 +200,7 @@ namespace A {
                 string[] fourthFiles = ASJ.I(this.fileSystem, fourthFolder, new string[] { WTJ.I(20490), WTJ.I(20501) }, null, onScanning);
                 int fourthCount = fourthFiles.Length;
                 VPK.I(AUJ.I(WTJ.I(20701), fourthCount.ToString()), UPK.I);
-                progress.QD(20);
+                progress.OnSEProgress(20);
                 candidateFiles.AddRange(fourthFiles);
                 List<string> fifthPatterns = new List<string>();
                 string fifthFolder = WTJ.I(20879);
@@ -225,7 +225,7 @@ namespace A {
                 }, onScanning);
                 int fifthCount = fifthFiles.Length;
                 VPK.I(AUJ.I(WTJ.I(20954), fifthCount.ToString()), UPK.I);
-                progress.QD(25);
+                progress.OnSEProgress(25);
                 candidateFiles.AddRange(fifthFiles);
                 string sixthFolder = WTJ.I(21118);
                 folderItem = new QTJ();
@@ -242,7 +242,7 @@ namespace A {
                 // Files under the sixth folder are taken as junk with no database check.
                 this.rubbishFiles.AddRange(directFiles);
                 this.rubbishFiles.TotalFileSize = this.rubbishFiles.TotalFileSize + directFiles.TotalFileSize;
-                progress.QD(30);
+                progress.OnSEProgress(30);
                 // The total counts every file still to be processed, and step spreads the
                 // remaining 70 points across them. For example, 140 files gives a step of 0.5, so
                 // the 10th file reports 30 + 5 = 35. When total is 0, step stays 0 and progress
@@ -313,7 +313,7 @@ namespace A {
                                 }
 
                                 offset = (int)(step * processed);
-                                progress.QD(baseProgress + offset);
+                                progress.OnSEProgress(baseProgress + offset);
                             }
                         }
                     }
@@ -404,7 +404,7 @@ namespace A {
                             }
 
                             offset = (int)(step * processed);
-                            progress.QD(baseProgress + offset);
+                            progress.OnSEProgress(baseProgress + offset);
                         }
                     }
                 } catch (Exception linksError) {
@@ -438,7 +438,7 @@ namespace A {
                     }
 
                     offset = (int)(step * processed);
-                    progress.QD(baseProgress + offset);
+                    progress.OnSEProgress(baseProgress + offset);
                     position++;
                 }
 
@@ -448,7 +448,7 @@ namespace A {
                     Directory.Delete(this.workFolder, true);
                 }
 
-                progress.QD(100);
+                progress.OnSEProgress(100);
             } catch (Exception scanError) {
                 VPK.I(AUJ.I(WTJ.I(21481), scanError.Message), UPK.I);
                 success = false;
@@ -458,12 +458,12 @@ namespace A {
             // reports the cancelled state and counts as success.
             Thread.Sleep(1000);
             if (this.cancelled) {
-                progress.UD = IHK.O;
+                progress.SESyncResult = IHK.O;
                 success = true;
             } else if (success) {
-                progress.UD = IHK.B;
+                progress.SESyncResult = IHK.B;
             } else {
-                progress.UD = IHK.E;
+                progress.SESyncResult = IHK.E;
             }
 
             return this.rubbishFiles;
@@ -473,7 +473,7 @@ namespace A {
         /// Deletes the selected items. success becomes true after the first deletion that succeeds
         /// and stays true, so onDeleted then fires for every later item, including ones that fail.
         /// </summary>
-        public bool I(PTJ items, GTJ progress, NPC onDeleted, OPC onDeleting) {
+        public bool I(PTJ items, ISEProgress progress, NPC onDeleted, OPC onDeleting) {
             VPK.I(WTJ.I(21538), UPK.I);
             bool success = false;
             bool deleted = false;
@@ -517,7 +517,7 @@ namespace A {
                             current += step;
                         }
 
-                        progress.QD(current);
+                        progress.OnSEProgress(current);
                     }
 
                     try {
@@ -538,18 +538,18 @@ namespace A {
                     success = false;
                 }
 
-                progress.QD(100);
+                progress.OnSEProgress(100);
             } catch (Exception deleteError) {
                 VPK.I(AUJ.I(WTJ.I(22000), deleteError.Message), UPK.I);
                 success = false;
             }
 
             if (this.cancelled) {
-                progress.UD = IHK.O;
+                progress.SESyncResult = IHK.O;
             } else if (success) {
-                progress.UD = IHK.B;
+                progress.SESyncResult = IHK.B;
             } else {
-                progress.UD = IHK.E;
+                progress.SESyncResult = IHK.E;
             }
 
             return success;

@@ -26,18 +26,18 @@ namespace A {
             return true;
         }
 
-        public PTJ I(GTJ progress, NPC onFound, OPC onScanning) {
+        public PTJ I(ISEProgress progress, NPC onFound, OPC onScanning) {
             bool success = true;
             this.cancelled = false;
             ASJ.g = false;
             this.rubbishFiles.Clear();
-            progress.QD(10);
+            progress.OnSEProgress(10);
             try {
                 using (DBF systemFiles = new DBF(this.device)) {
                     if (systemFiles.BB()) {
-                        progress.QD(30);
+                        progress.OnSEProgress(30);
                         this.rubbishFiles = ASJ.I(systemFiles, WTJ.I(488), RubbishFileType.System, onFound, onScanning, WTJ.I(22996));
-                        progress.QD(80);
+                        progress.OnSEProgress(80);
                     } else {
                         success = false;
                     }
@@ -49,16 +49,16 @@ namespace A {
             } finally {
                 // Progress reaches 90 even when an exception occurred. The returned list is empty
                 // in that case.
-                progress.QD(90);
+                progress.OnSEProgress(90);
             }
 
-            progress.QD(100);
+            progress.OnSEProgress(100);
             if (this.cancelled) {
-                progress.UD = IHK.O;
+                progress.SESyncResult = IHK.O;
             } else if (success) {
-                progress.UD = IHK.B;
+                progress.SESyncResult = IHK.B;
             } else {
-                progress.UD = IHK.E;
+                progress.SESyncResult = IHK.E;
             }
 
             return this.rubbishFiles;
@@ -67,14 +67,14 @@ namespace A {
         /// <summary>
         /// Deleting an empty list succeeds with nothing to do.
         /// </summary>
-        public bool I(PTJ items, GTJ progress, NPC onDeleted, OPC onDeleting) {
+        public bool I(PTJ items, ISEProgress progress, NPC onDeleted, OPC onDeleting) {
             bool success = items.Count == 0;
             this.cancelled = false;
-            progress.QD(10);
+            progress.OnSEProgress(10);
             try {
                 using (DBF systemFiles = new DBF(this.device)) {
                     if (systemFiles.BB()) {
-                        progress.QD(30);
+                        progress.OnSEProgress(30);
                         // This uses the same integer steps as the message cleaner, so progress
                         // stays below 100 until the loop ends.
                         int step = 70 / Math.Max(1, items.Count);
@@ -102,7 +102,7 @@ namespace A {
                                 current += step;
                             }
 
-                            progress.QD(current);
+                            progress.OnSEProgress(current);
                         }
                     } else {
                         success = false;
@@ -115,13 +115,13 @@ namespace A {
             }
 
             if (this.cancelled) {
-                progress.UD = IHK.O;
+                progress.SESyncResult = IHK.O;
                 // A cancel counts as success even when nothing was deleted.
                 success = true;
             } else if (success) {
-                progress.UD = IHK.B;
+                progress.SESyncResult = IHK.B;
             } else {
-                progress.UD = IHK.E;
+                progress.SESyncResult = IHK.E;
             }
 
             return success;

@@ -23,33 +23,33 @@ namespace A {
 			}
 			return true;
 		}
-		public PTJ I(GTJ progress, NPC onFound, OPC onScanning) {
+		public PTJ I(ISEProgress progress, NPC onFound, OPC onScanning) {
 			this.cancelled = false;
 			this.fileSystem = this.device.I;
 			ASJ.I(this.fileSystem, false);
 			PTJ result = new PTJ();
 			try {
-				progress.QD(30);
+				progress.OnSEProgress(30);
 				result.Clear();
 				// result is replaced by ASJ's list. On an exception it is cleared, so the caller
 				// gets an empty list.
 				result = ASJ.I(this.fileSystem, WTJ.I(23189), RubbishFileType.Media, onFound, onScanning, string.Empty);
-				progress.QD(100);
-				progress.UD = IHK.B;
+				progress.OnSEProgress(100);
+				progress.SESyncResult = IHK.B;
 			} catch (Exception ex) {
 				VPK.I(AUJ.I(WTJ.I(23212), ex.Message), UPK.I);
-				progress.UD = IHK.E;
+				progress.SESyncResult = IHK.E;
 				result.Clear();
 			}
 			// The cancel check runs after the pause, and a cancel overrides whatever state the
 			// scan set.
 			Thread.Sleep(1000);
 			if (this.cancelled) {
-				progress.UD = IHK.O;
+				progress.SESyncResult = IHK.O;
 			}
 			return result;
 		}
-		public bool I(PTJ items, GTJ progress, NPC onDeleted, OPC onDeleting) {
+		public bool I(PTJ items, ISEProgress progress, NPC onDeleted, OPC onDeleting) {
 			bool success = false;
 			this.fileSystem = this.device.I;
 			this.cancelled = false;
@@ -86,14 +86,14 @@ namespace A {
 					}
 					if (counter >= itemsPerStep) {
 						counter = 0;
-						if (progress.VD < 98) {
-							progress.QD(progress.VD + 1);
+						if (progress.SEProgressPercentage < 98) {
+							progress.OnSEProgress(progress.SEProgressPercentage + 1);
 						}
 					}
 				}
-				progress.QD(100);
+				progress.OnSEProgress(100);
 				if (this.cancelled) {
-					progress.UD = IHK.O;
+					progress.SESyncResult = IHK.O;
 					success = true;
 				} else if (success) {
 					try {
@@ -103,13 +103,13 @@ namespace A {
 						this.fileSystem.HB(WTJ.I(23189));
 					} catch {
 					}
-					progress.UD = IHK.B;
+					progress.SESyncResult = IHK.B;
 				} else {
-					progress.UD = IHK.E;
+					progress.SESyncResult = IHK.E;
 				}
 			} catch (Exception ex) {
 				VPK.I(AUJ.I(WTJ.I(23279), ex.Message), UPK.I);
-				progress.UD = IHK.E;
+				progress.SESyncResult = IHK.E;
 				success = false;
 			}
 			return success;

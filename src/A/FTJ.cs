@@ -360,7 +360,7 @@ namespace A
     /// <summary>
     /// 扫描类
     /// </summary>
-    internal class HTJ : ITK, GTJ
+    internal class HTJ : ITK, ISEProgress
     {
 
         public HTJ(SyncCompletedHandler handle, object userObj)

@@ -171,7 +171,7 @@ namespace A
             // exception paths.
             if (con != null)
             {
-                bool flag2 = JTJ.CloseSqliteConnection(con);
+                JTJ.CloseSqliteConnection(con);
             }
             return flag;
         }
@@ -260,7 +260,7 @@ namespace A
                         }
                         finally
                         {
-                            bool closed = JTJ.CloseSqliteConnection(con);
+                            JTJ.CloseSqliteConnection(con);
                         }
                     }
                 }
@@ -334,7 +334,7 @@ namespace A
                 using (SQLiteCommand command = new SQLiteCommand(con))
                 {
                     command.CommandText = sql;
-                    int rows = command.ExecuteNonQuery();
+                    command.ExecuteNonQuery();
                     command.Dispose();
                 }
             }
@@ -434,7 +434,7 @@ namespace A
                         command.Parameters.AddRange(parameters);
                     }
                     command.CommandText = sql;
-                    int rows = command.ExecuteNonQuery();
+                    command.ExecuteNonQuery();
                     command.Dispose();
                 }
             }
@@ -462,7 +462,7 @@ namespace A
                 using (SQLiteCommand command = new SQLiteCommand(con))
                 {
                     command.CommandText = sql;
-                    int rows = command.ExecuteNonQuery();
+                    command.ExecuteNonQuery();
                     command.Dispose();
                 }
             }
@@ -527,12 +527,12 @@ namespace A
                     // Each pass writes from offset 0 of the buffer.
                     if (fileLength > int.MaxValue)
                     {
-                        int count = fileStream.Read(fileBytes, 0, int.MaxValue);
+                        fileStream.Read(fileBytes, 0, int.MaxValue);
                         fileLength = int.MaxValue;
                     }
                     else
                     {
-                        int count = fileStream.Read(fileBytes, 0, (int)fileLength);
+                        fileStream.Read(fileBytes, 0, (int)fileLength);
                     }
                     fileStream.Seek(fileStream.Position, SeekOrigin.Begin);
                     fileLength = fileStream.Length - fileLength;

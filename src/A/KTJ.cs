@@ -84,8 +84,6 @@ namespace A
                     traceString = string.Empty;
                     return traceString;
                 }
-                ///截掉前半部分
-                string second = search.Substring(index);
                 ///截掉后半部分
                 int index2 = search.IndexOf(end, index + start.Length);
 
@@ -125,7 +123,7 @@ namespace A
                 // True while now is still inside the window after createTime. Example: created
                 // 10:00 with a 1-hour window, at 10:30 it returns true. Out-of-range parts end in
                 // false.
-                isExceed = DateTime.Now < createTime + space ? true : false;
+                isExceed = DateTime.Now < createTime + space;
             }
             catch (System.Exception ex)
             {
@@ -374,7 +372,7 @@ namespace A
         public static void AddressNote(string path)
         {
             ///设置备注属性为隐藏
-            bool setAttribute = BOK.I(path, 1);
+            BOK.I(path, 1);
         }
     }
 }

@@ -186,14 +186,14 @@ namespace A {
         /// Filters the queried records down to JPEGs of at least 1 MB and returns them. Progress
         /// resumes from the status value held on entry.
         /// </summary>
-        public List<BWF.AWF> I(USJ itemFound, TSJ itemProgress, GTJ status) {
+        public List<BWF.AWF> I(USJ itemFound, TSJ itemProgress, ISEProgress status) {
             VPK.I(WTJ.I(15229), UPK.Info);
 
             bool bResult = true;
             // Clears any earlier cancel so a new run is not stopped at once.
             RecoveryCheck = false;
 
-            int preProgress = status.VD;
+            int preProgress = status.SEProgressPercentage;
 
             try {
                 // 대상 리스트 ids를 초기화 한다.
@@ -218,7 +218,7 @@ namespace A {
 
                     // 프로세스 취소.
                     if (RecoveryCheck) {
-                        status.UD = IHK.CanceledForRecovery;
+                        status.SESyncResult = IHK.CanceledForRecovery;
                         break;
                     }
 
@@ -229,7 +229,7 @@ namespace A {
                     if (prog >= 100) {
                         prog = 99; //100%출력을 방지하기 위함.
                     }
-                    status.QD(prog);
+                    status.OnSEProgress(prog);
 
                     string ext = string.Empty;
                     try {
@@ -285,17 +285,17 @@ namespace A {
                 ids.Clear();
 
                 // 실패.
-                status.TD = ex.Message;
-                status.UD = IHK.FailRecovery;
+                status.SEErrorText = ex.Message;
+                status.SESyncResult = IHK.FailRecovery;
                 bResult = false;
             }
 
             // 완료.
             if (bResult && !RecoveryCheck) {
-                status.UD = IHK.CompleteRecovery;
+                status.SESyncResult = IHK.CompleteRecovery;
             }
 
-            status.QD(100);
+            status.OnSEProgress(100);
 
             VPK.I(WTJ.I(15555), UPK.Info);
 
@@ -350,18 +350,18 @@ namespace A {
         /// <param name="itemProgress"></param>
         /// <param name="status"></param>
         /// <returns></returns>
-        public bool I(List<BWF.AWF> files, TSJ itemProgress, GTJ status) {
+        public bool I(List<BWF.AWF> files, TSJ itemProgress, ISEProgress status) {
             bool bResult = false;
 
             RecoveryCheck = false;
 
             // 대상이 없다면
             if (files == null || files.Count <= 0) {
-                status.UD = IHK.CompleteRecovery;
+                status.SESyncResult = IHK.CompleteRecovery;
                 return true;
             }
 
-            int preProgress = status.VD;
+            int preProgress = status.SEProgressPercentage;
 
             try {
                 string backupfilepath = string.Empty;
@@ -377,7 +377,7 @@ namespace A {
                 foreach (BWF.AWF pOt in files) {
                     // 프로세스 취소.
                     if (RecoveryCheck) {
-                        status.UD = IHK.CanceledForRecovery;
+                        status.SESyncResult = IHK.CanceledForRecovery;
                         break;
                     }
 
@@ -387,7 +387,7 @@ namespace A {
                         prog = 99; //100%출력을 방지하기 위함.
                     }
 
-                    status.QD(prog);
+                    status.OnSEProgress(prog);
 
 
                     string FM = string.Empty;
@@ -445,16 +445,16 @@ namespace A {
 
 
                 // 실패.
-                status.TD = ex.Message;
+                status.SEErrorText = ex.Message;
                 bResult = false;
             }
 
             if (bResult && !RecoveryCheck) {
-                status.UD = IHK.CompleteRecovery;
+                status.SESyncResult = IHK.CompleteRecovery;
             } else {
                 // On cancel, the canceled status set in the loop is kept.
                 if (!RecoveryCheck) {
-                    status.UD = IHK.FailRecovery;
+                    status.SESyncResult = IHK.FailRecovery;
                 }
             }
 

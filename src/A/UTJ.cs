@@ -4,13 +4,13 @@ using VFSLibrary;
 
 namespace A
 {
-    public interface GTJ
+    public interface ISEProgress
     {
-        void QD(int I);
-        int RD { get; set; }
-        string TD { get; set; }
-        IHK UD { get; set; }
-        int VD { get; }
+        void OnSEProgress(int percent);
+        int SEErrorCode { get; set; }
+        string SEErrorText { get; set; }
+        IHK SESyncResult { get; set; }
+        int SEProgressPercentage { get; }
     }
 
     /// <summary>

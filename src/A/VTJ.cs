@@ -139,7 +139,7 @@ namespace A
 
     internal sealed class QUJ
     {
-        internal static GTJ I;
+        internal static ISEProgress I;
     }
 
     internal sealed class RUJ
