@@ -102,20 +102,20 @@ namespace ZALRELIN.Device.IOS
             try
             {
                 Trace.WriteLine("Start Read ScanCompress...");
-                int temp = 0;
+                int tries = 0;
                 // Polls PrepareScanImage until it returns nonzero, sleeping 400 ms between tries.
                 // The counter is checked after incrementing, so at most seven calls are made
                 // (about 2.4 s of sleep); if all return 0, the task still completes and reports
                 // ret as 0.
                 while(ret == 0)
                 {
-                    Trace.WriteLine("Get PhotoCount Times: " + temp.ToString());
+                    Trace.WriteLine("Get PhotoCount Times: " + tries.ToString());
                     ret = this.manager.compressEx.PrepareScanImage();
                     if(ret == 0)
                     {
                         Thread.Sleep(400);
-                        temp++;
-                        if(temp > 5)
+                        tries++;
+                        if(tries > 5)
                         {
                             break;
                         }
@@ -239,18 +239,18 @@ namespace ZALRELIN.Device.IOS
         {
             try
             {
-                long orignalSize = 0L;
+                long compressedSize = 0L;
                 Image img = null;
                 if (this.photo != null)
                 {
                     // The as-cast yields null for a non-Photo IPhoto, so reading CurrentRecord
                     // then throws and is caught below.
                     Photo.PhotoRecord record = (this.photo as Photo).CurrentRecord;
-                    img = this.manager.compressEx.StartCompressOneTest(record, out orignalSize);
+                    img = this.manager.compressEx.StartCompressOneTest(record, out compressedSize);
                 }
                 if (this.finished != null)
                 {
-                    this.finished(orignalSize, img);
+                    this.finished(compressedSize, img);
                 }
             }
             catch (Exception exception)

@@ -12,17 +12,17 @@ namespace ZALRELIN.Device.IOS
         /// Returns the part before the last '/', so "a/b/c" gives "a/b". A path ending in '/' or
         /// containing no '/' gives an empty string.
         /// </summary>
-        public static string GetiOSPathDirector(string  filepath)
+        public static string GetiOSPathDirectory(string  filepath)
         {
             string direString = string.Empty;
             if (!string.IsNullOrEmpty(filepath)  )
             {
                 if(filepath[filepath .Length -1] != '/' )
                 {                
-                    int inde = filepath.LastIndexOf('/');
-                    if (inde>= 0)
+                    int index = filepath.LastIndexOf('/');
+                    if (index >= 0)
                     {
-                        direString = filepath.Substring(0, inde);
+                        direString = filepath.Substring(0, index);
                     }
 
                 }
@@ -41,10 +41,10 @@ namespace ZALRELIN.Device.IOS
             {
                 if(filepath[filepath.Length -1] != '/')
                 {
-                    int inde = filepath.LastIndexOf('/');
-                    if(inde >= 0)
+                    int index = filepath.LastIndexOf('/');
+                    if(index >= 0)
                     {
-                        strName = filepath.Substring(inde + 1);
+                        strName = filepath.Substring(index + 1);
                     }
                 }   
             }
@@ -106,7 +106,7 @@ namespace ZALRELIN.Device.IOS
             {
 
                 TimeSpan tpSpan = new TimeSpan(days, hours, mins, seconds);
-                bRet = ((DateTime.Now > dt + tpSpan) ? true : false);//compare
+                bRet = DateTime.Now > dt + tpSpan;
 
             }
             catch (Exception e)
