@@ -14,14 +14,14 @@ namespace A
         /// stops all enumeration, deletion and transfer loops in this class, whichever device is
         /// passed.
         /// </summary>
-        internal static bool g = false;
+        internal static bool StopWrite = false;
 
         /// <param name="device"></param>
         /// <param name="cancel"></param>
         [TNK]
         public static void I(OYE device, bool cancel)
         {
-            ASJ.g = cancel;
+            ASJ.StopWrite = cancel;
         }
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace A
                     // Entries after an empty name are never read.
                     while (DYE.I(device.EB, __handler, ref __retFile) == 0 && !string.IsNullOrEmpty(__retFile))
                     {
-                        if (g)
+                        if (StopWrite)
                         {
                             break;
                         }
@@ -170,7 +170,7 @@ namespace A
                 {
                     while (DYE.I(device.EB, __handler, ref __retFile) == 0 && !string.IsNullOrEmpty(__retFile))
                     {
-                        if (g)
+                        if (StopWrite)
                         {
                             break;
                         }
@@ -256,7 +256,7 @@ namespace A
                 ICollection<string> __dirArray = device.DB(directoryPath, QYE.CB);
                 foreach (var __dir in __dirArray)
                 {
-                    if (g)
+                    if (StopWrite)
                     {
                         break;
                     }
@@ -273,7 +273,7 @@ namespace A
 
                 foreach (var __file in __files)
                 {
-                    if (g)
+                    if (StopWrite)
                     {
                         break;
                     }
@@ -356,7 +356,7 @@ namespace A
 
                 foreach (var __file in __files)
                 {
-                    if (g)
+                    if (StopWrite)
                     {
                         break;
                     }
@@ -377,7 +377,7 @@ namespace A
 
                 foreach (var __file in __files1)
                 {
-                    if (g)
+                    if (StopWrite)
                     {
                         break;
                     }
@@ -603,7 +603,7 @@ namespace A
         public static bool Z(OYE device, string deviceFile, string localFile)
         {
             // An active cancel stops the download before the device file is opened.
-            if (g)
+            if (StopWrite)
             {
                 VPK.I(WTJ.I(816), UPK.B);
                 return false;
@@ -667,7 +667,7 @@ namespace A
                     DYE.BB(device.EB, __fhandle);
 
                     // Cancelling mid-transfer leaves a partial local file behind and returns false.
-                    if (g)
+                    if (StopWrite)
                     {
                         __ret = false;
                         break;
@@ -809,7 +809,7 @@ namespace A
             {
                 foreach (var __a in __paths)
                 {
-                    if (g)
+                    if (StopWrite)
                     {
                         break;
                     }
@@ -844,7 +844,7 @@ namespace A
             foreach (var __r in __retFiles)
             {
                 #region 过滤文件
-                if (g)
+                if (StopWrite)
                 {
                     break;
                 }

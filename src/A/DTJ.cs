@@ -3,7 +3,7 @@ namespace A {
     using ZALRELIN.Device;
 
     /// <summary>
-    /// Finds and deletes system cache files through a DBF session. The ASJ.g flag is the cancel
+    /// Finds and deletes system cache files through a DBF session. The ASJ.StopWrite flag is the cancel
     /// signal shared with ASJ.
     /// </summary>
     internal class DTJ {
@@ -12,8 +12,8 @@ namespace A {
         private bool cancelled;
 
         public DTJ(XYE device) {
-            // Construction clears ASJ.g, so a new instance starts uncancelled.
-            ASJ.g = false;
+            // Construction clears ASJ.StopWrite, so a new instance starts uncancelled.
+            ASJ.StopWrite = false;
             this.cancelled = false;
             this.device = device;
             this.rubbishFiles = new PTJ();
@@ -21,15 +21,15 @@ namespace A {
 
         public bool I() {
             this.cancelled = true;
-            // Sets ASJ.g so that a listing running inside ASJ stops as well.
-            ASJ.g = true;
+            // Sets ASJ.StopWrite so that a listing running inside ASJ stops as well.
+            ASJ.StopWrite = true;
             return true;
         }
 
         public PTJ I(ISEProgress progress, NPC onFound, OPC onScanning) {
             bool success = true;
             this.cancelled = false;
-            ASJ.g = false;
+            ASJ.StopWrite = false;
             this.rubbishFiles.Clear();
             progress.OnSEProgress(10);
             try {

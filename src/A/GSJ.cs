@@ -13,16 +13,16 @@ namespace A
         /// <summary>
         /// 查找文件夹时，是否需要停止线程，true为需要停止
         /// </summary>
-        internal static bool g = false;
+        internal static bool StopWrite = false;
         /// <summary>
         /// 设置是否需要停止线程
         /// </summary>
         [VSK]
         public static void I(WEB I, bool Z)
         {
-            // The WEB argument is ignored. g is one process-wide flag, so setting it halts reads
+            // The WEB argument is ignored. StopWrite is one process-wide flag, so setting it halts reads
             // and folder searches for every device at once, and it stays set until cleared here.
-            g = Z;
+            StopWrite = Z;
         }
         /// <summary>
         /// 将二进制数据写入设备文件，这里需要进行分块处理，每块最大20M，1024^2 * 20 = 20971520
@@ -160,7 +160,7 @@ namespace A
         {
             // Checked before anything is deleted, so a pending stop leaves the local file as it
             // was.
-            if (g)
+            if (StopWrite)
             {
                 OUK.I(BUJ.I(816), NUK.IllIlIIllIllIl);
                 return false;
@@ -209,7 +209,7 @@ namespace A
                         OZ.BB(I.EB, fileHandle);
                         // A stop mid-read keeps the chunks already written, leaving a partial
                         // local file, and returns false.
-                        if (g)
+                        if (StopWrite)
                         {
                             success = false;
                             break;
@@ -332,8 +332,8 @@ namespace A
             {
                 foreach (string file in files)
                 {
-                    // When g is set, the walk stops and returns what it has gathered so far.
-                    if (g)
+                    // When StopWrite is set, the walk stops and returns what it has gathered so far.
+                    if (StopWrite)
                     {
                         break;
                     }
@@ -367,7 +367,7 @@ namespace A
             string[] folders = GSJ.I(I, Z, XEB.IllIllIllIllIl, CB, IUJ.I);
             foreach (string folder in folders)
             {
-                if (g)
+                if (StopWrite)
                 {
                     break;
                 }
