@@ -29,19 +29,19 @@ namespace A
             {
                 Trace.WriteLine("Get Media DB Info Started");
 
-                int nResult = 0;
+                int nRetry = 0;
                 // The scan can return zero while the device is still busy, so it retries every 400
                 // ms. It stops after the seventh attempt, roughly 2.4 s of sleeping, and a zero
                 // count is still reported as OK.
                 while (nResCount == 0)
                 {
-                    Trace.WriteLine("Get Media DB Info RetryCnt - " + nResult.ToString());
+                    Trace.WriteLine("Get Media DB Info RetryCnt - " + nRetry.ToString());
                     nResCount = this._pMedia.ah.ReqUpdateCleanInfo();
                     if (nResCount == 0)
                     {
                         System.Threading.Thread.Sleep(400);
-                        nResult++;
-                        if (nResult > 5)
+                        nRetry++;
+                        if (nRetry > 5)
                         {
                             break;
                         }
