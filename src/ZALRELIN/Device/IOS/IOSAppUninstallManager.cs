@@ -52,8 +52,8 @@ namespace ZALRELIN.Device.IOS
             {
                 appManager = null;
             }
-            // After Dispose, appList is replaced and appManager may be replaced, so calling AppList or Clear
-            // afterwards may fail.
+            // After Dispose, appList is replaced and appManager may be replaced, so calling AppList or
+            // Clear afterwards may fail.
             this.appList.Clear();
             this.appList = null;
         }

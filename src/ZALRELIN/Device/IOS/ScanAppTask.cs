@@ -28,8 +28,8 @@ namespace ZALRELIN.Device.IOS
 
         public override void Cancel()
         {
-            // Sets the local cancel flag and calls appManager.SetCancle() before base.Cancel(), so any retry loop
-            // currently running exits at its next check.
+            // Sets the local cancel flag and calls appManager.SetCancle() before base.Cancel(), so any
+            // retry loop currently running exits at its next check.
             bCancel = true;
 
             if (manager.appManager != null)
