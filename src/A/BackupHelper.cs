@@ -21,7 +21,7 @@ namespace A
 		private int piBackupSpace;
         private NYF device;
         private bool pbIsComplete = false;
-        private HSJ threadAction;
+        private WhenBackupFiles threadAction;
         private bool pbFinishChecking = false;
         private bool pbIsCancel = false;
         public string dstPath;
@@ -130,7 +130,7 @@ namespace A
         /// Always returns 0. The deletion runs on a background thread, so a null or empty list
         /// starts nothing.
         /// </summary>
-        private int WatchBackupFiles(string[] list, HSJ action, bool need_msg = true)
+        private int WatchBackupFiles(string[] list, WhenBackupFiles action, bool need_msg = true)
         {
             watchedFiles.Clear();
 

@@ -58,7 +58,7 @@ namespace A
         FindMyiPhone = -37,
     }
 
-    public delegate int HSJ(string BackupFilepath);
+    public delegate int WhenBackupFiles(string BackupFilepath);
 
     public enum BackupType
     {
@@ -69,7 +69,7 @@ namespace A
     public interface IiTunes
     {
         AGK ItunesBackup(ZALRELIN.Device.SyncCompletedHandler completed, string backupFolder);
-        AGK ItunesBackup(ZALRELIN.Device.SyncCompletedHandler completed, string backupFolder, HSJ backupNotice, string[] backupfiles, object userState, bool bstop = true, bool bBackupAttach = true);
+        AGK ItunesBackup(ZALRELIN.Device.SyncCompletedHandler completed, string backupFolder, WhenBackupFiles backupNotice, string[] backupfiles, object userState, bool bstop = true, bool bBackupAttach = true);
         ITK BackupAndCopyFiles(ZALRELIN.Device.SyncCompletedHandler completed, string backupFolder, bool isDeleteFiles, string[] findfiles, object userState);
         AGK ItunesRestore(ZALRELIN.Device.SyncCompletedHandler completed, string restoreFolder, string Password);
         int CheckEncryBeforeBackup(ZALRELIN.Device.SyncCompletedHandler completed, object userState);

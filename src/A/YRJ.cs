@@ -30,10 +30,10 @@ namespace A
         }
         #endregion
 
-        #region/public static AGK I(XYE context, int platformType, string saveDir, ZALRELIN.Device.SyncCompletedHandler syncCompletedHandler, object tag, string[] bundleIds, HSJ beforeSaveHandler, bool completeTask = true, bool parseDatabase = true)
+        #region/public static AGK I(XYE context, int platformType, string saveDir, ZALRELIN.Device.SyncCompletedHandler syncCompletedHandler, object tag, string[] bundleIds, WhenBackupFiles beforeSaveHandler, bool completeTask = true, bool parseDatabase = true)
 
         public static AGK I(XYE context, int platformType, string saveDir, ZALRELIN.Device.SyncCompletedHandler syncCompletedHandler, object tag,
-            string[] bundleIds, HSJ beforeSaveHandler, bool completeTask = true, bool parseDatabase = true)
+            string[] bundleIds, WhenBackupFiles beforeSaveHandler, bool completeTask = true, bool parseDatabase = true)
         {
             // The backup task is started before the file collector exists. With no bundle ids, or
             // when context.I is null or empty, the started task comes back without any collector
@@ -212,7 +212,7 @@ namespace A
         private class AppFileCollector
         {
             private bool m_parseDatabase = true;
-            private HSJ m_beforeSaveHandler;
+            private WhenBackupFiles m_beforeSaveHandler;
             private AGK m_task = null;
             private bool m_completeTask = true;
             private string m_saveDir = string.Empty;
@@ -231,7 +231,7 @@ namespace A
             /// <param name="saveDir">保存目录</param>
             /// <param name="bundleIds">BundleId</param>
             /// <param name="beforeSaveHandler">接受进度</param>
-            public AppFileCollector(AGK task, int platformType, string saveDir, string[] bundleIds, HSJ beforeSaveHandler, bool completeTask, bool parseDatabase)
+            public AppFileCollector(AGK task, int platformType, string saveDir, string[] bundleIds, WhenBackupFiles beforeSaveHandler, bool completeTask, bool parseDatabase)
             {
                 m_task = task;
                 m_platformType = platformType;
