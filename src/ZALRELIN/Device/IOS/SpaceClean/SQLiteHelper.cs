@@ -323,7 +323,7 @@ namespace ZALRELIN.Device.IOS.SpaceClean
                 string strsql = "select count(rootpage) from sqlite_master where type='table'  and tbl_name=@tablename";
                 using (SQLiteCommand SQLCMD = new SQLiteCommand(strsql, conn))
                 {
-                    SQLCMD.Parameters.AddWithValue("@tablename", (object)tablename ?? string.Empty);
+                    SQLCMD.Parameters.AddWithValue("@tablename", tablename ?? string.Empty);
                     using (SQLiteDataReader Reader = SQLCMD.ExecuteReader())
                     {
                         while (Reader.Read())
