@@ -12,8 +12,8 @@ using System.Data;
 namespace A
 {
     /// <summary>
-    /// Deletes backup files that match a list of name patterns on a background thread, and reports
-    /// device free space and whether a backup is encrypted.
+    /// Watches a backup on a background thread for files that match a list of name patterns and
+    /// hands each to an action, and reports device free space and whether a backup is encrypted.
     /// </summary>
     internal class BackupHelper
     {
